@@ -1,0 +1,7 @@
+using System.Text.Json.Serialization;
+
+namespace G_Mouse_Macro.Core
+{
+    [JsonSerializable(typeof(BugReportPayload))]
+    internal partial class AppJsonSerializerContext : JsonSerializerContext { }
+}
