@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Collections.Generic;
+using System.IO;
 
 namespace G_Mouse_Macro
 {
@@ -33,6 +34,29 @@ namespace G_Mouse_Macro
         public bool IsPaused { get; set; } = false;
         public bool IsLoaded { get; set; } = false;
         public string Notes { get; set; }
+        // 목록에서 켜 둔 매크로의 키 (MainForm.BuildSlotKey)
+        public List<string> ActiveKeys { get; set; } = new List<string>();
+        // 마우스 버튼 다섯 개에 묶인 카테고리 이름, 빈 값은 묶이지 않음
+        public string[] Bindings { get; set; } = new string[5];
+        public string Language { get; set; } = "English";
+        // 타이밍 프리셋: 슬롯 기본값 (MainForm.ComputeDefaultSlot)
+        public int MinDelay { get; set; } = 50;
+        public int KeyDelay { get; set; } = 35;
+        public int AltSlotValue { get; set; } = 45;
+        public int ExtraDelay { get; set; } = 25;
+        public string ProfileName { get; set; } = GSafeObfuscate.Runtime.StringDecryptor.Get(127);
+
+        /// <summary>
+        /// The settings file in the app's folder under the user's application data.
+        /// </summary>
+        public static string FilePath => Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "G-Macro", "settings.json");
+
+        public void Save()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true }));
+        }
     }
 
     /// <summary>

@@ -201,7 +201,7 @@ public partial class MainForm
         // Uses the same heights and 5 px gap as the placement loop below, so the scroll extent
         // matches the laid-out height.
         foreach (Control k in kids)
-            total += k is BlockRow b ? b.f + 5 : 30;
+            total += k is BlockRow b ? b.RowHeight + 5 : 30;
         blockPanel.AutoScrollMinSize = new(0, total);
         // Keeps rows at least 120 px wide when the panel is collapsed or very narrow.
         int rowW = Math.Max(120, blockPanel.ClientSize.Width);
@@ -226,8 +226,8 @@ public partial class MainForm
             BlockRow b = (BlockRow)c;
             // The width shrinks by the indent, so every row's right edge lines up whatever its
             // depth.
-            c.SetBounds(b.g, y, rowW - b.g, b.f);
-            y += b.f + 5;
+            c.SetBounds(b.g, y, rowW - b.g, b.RowHeight);
+            y += b.RowHeight + 5;
             int cursor = c.Width - 12;
             // Right-to-left flow: each named control sits to the left of the
             // one before it.
@@ -265,15 +265,15 @@ public partial class MainForm
         // Entries with a slot index write an override. -1 is stored when the clamped value equals
         // the computed default, so that slot keeps following the default.
         foreach (MgrBlock m in managerBlocks)
-            if (m.g >= 0 && m.i)
+            if (m.Slot >= 0 && m.IsInteractive)
             {
-                int v = Math.Clamp(m.f, m.d, m.e);
-                slotOverrides[m.g] = v == ComputeDefaultSlot(m.g) ? -1 : v;
+                int v = Math.Clamp(m.Value, m.Min, m.Max);
+                slotOverrides[m.Slot] = v == ComputeDefaultSlot(m.Slot) ? -1 : v;
             }
         // Entries without a slot push their clamped value through their callback instead.
         foreach (MgrBlock m in managerBlocks)
-            if (m.g < 0 && m.i)
-                m.h?.Invoke(Math.Clamp(m.f, m.d, m.e));
+            if (m.Slot < 0 && m.IsInteractive)
+                m.Apply?.Invoke(Math.Clamp(m.Value, m.Min, m.Max));
         // The engine gets clones, so later edits in the rows do not change the list it is running.
         actions = [.. macroSteps.Select(step => step.Clone())];
         // Only asks for an interrupt when something is running; when idle the flag is cleared.

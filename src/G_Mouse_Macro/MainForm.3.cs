@@ -21,12 +21,13 @@ namespace G_Mouse_Macro
             });
             CreateHeaderLabel(card, "Macro control");
 
+            var handlers = new MemoryTrimHandlers { Main = this };
             priorityToggle = CreateToggleRow(card, 64, "Macro Running", "Toggle macro execution on or off",
-                settings.IsLoaded, on => settings.IsLoaded = on);
+                settings.IsLoaded, handlers.SetOptionEnabled);
             soundToggle = CreateToggleRow(card, 134, "Sound", "Play a tone when the macro starts and stops",
-                settings.IsRunning, on => settings.IsRunning = on);
+                settings.IsRunning, handlers.SetOptionActive);
             repeatToggle = CreateToggleRow(card, 204, "Always on Top", "Keep this window above others",
-                settings.IsRecording, on => settings.IsRecording = on);
+                settings.IsRecording, handlers.SetOptionAlways);
 
             CreateHeaderLabel(footCard, "Quick actions");
 
@@ -58,6 +59,13 @@ namespace G_Mouse_Macro
                 var val = CreateLabel(footCard, "...", 270, y + 3, Theme.LabelFont, Theme.TextSecondary);
                 labels.Add(val);
             }
+
+            var btnRefresh = CreateAccentButton(footCard, "Refresh", 0, 63, 150, 30);
+            AlignLeftWithMargin(btnRefresh, Margin);
+            btnRefresh.Click += handlers.OnRefreshClick;
+            var btnTrim = CreateAccentButton(footCard, "Trim Memory", 0, 63 + 3 * 38, 150, 30);
+            AlignLeftWithMargin(btnTrim, Margin);
+            btnTrim.Click += handlers.TrimMemory;
         }
 
         private void ApplyPriority()
@@ -108,6 +116,8 @@ namespace G_Mouse_Macro
         {
             var listCard = CreateCardPanel(page);
             var createCard = CreateCardPanel(page);
+            var editor = new MacroEditorHandlers { Main = this };
+            page.VisibleChanged += editor.OnEditorActivated;
             RegisterLayoutAction(page, () =>
             {
                 int rightWidth = 270 + Margin * 2;
@@ -130,9 +140,9 @@ namespace G_Mouse_Macro
             AlignLeftWithMargin(categoryDropdown2, Margin);
 
             macroList = new MacroListBox { Bounds = new Rectangle(16, 64, 400, 300), Parent = listCard };
-            macroList.IsOn = entry => activeKeys.Contains(entry.Id);
+            macroList.IsOn = entry => activeKeys.Contains(entry.Command);
             // A macro is highlighted only while IsRunning is set and it is also in activeKeys.
-            macroList.IsHighlighted = entry => settings.IsRunning && activeKeys.Contains(entry.Id);
+            macroList.IsHighlighted = entry => settings.IsRunning && activeKeys.Contains(entry.Command);
             macroList.SuffixProvider = () => Translate("Remove");
             macroList.LabelProvider = entry => entry.DisplayText;
             macroList.EntryClicked += entry => ShowCtxMenu(

@@ -1633,6 +1633,8 @@ bool
     {
       this.Main.settings.IsRecording = v;
 
+      this.Main.TopMost = v;
+
       this.Main.SaveProfile();
 
       this.Main.RefreshStatus();
@@ -1875,7 +1877,7 @@ object
 EventArgs
  e)
     {
-      this.Main.SetAllMacroEntries(
+      this.Main.SetAllMacrosEnabled(
 true
 );
     }
@@ -1888,7 +1890,7 @@ object
 EventArgs
  e)
     {
-      this.Main.SetAllMacroEntries(
+      this.Main.SetAllMacrosEnabled(
 false
 );
     }
@@ -1916,9 +1918,7 @@ this.Main.intervalDropdown.SelectedItem
 profile != null
 )
       
-this.Main.SwitchProfile(
-profile
-);
+this.Main.FillMacroDropdown();
     }
 
     internal void 
@@ -1929,7 +1929,7 @@ object
 EventArgs
  e)
     {
-      this.Main.DeleteProfile();
+      this.Main.SaveByFilter();
     }
 
     internal void 
@@ -1946,7 +1946,7 @@ System.Windows.Forms.Keys.Return
       {
         e.SuppressKeyPress = true;
 
-        this.Main.CreateProfile();
+        this.Main.CreateMacro();
       }
     }
 
@@ -1958,7 +1958,7 @@ object
 System.EventArgs
  e)
     {
-      this.Main.CreateProfile();
+      this.Main.CreateMacro();
     }
 
     internal void 
@@ -1993,7 +1993,7 @@ object
 System.EventArgs
  e)
     {
-      this.Main.ImportProfile();
+      this.Main.ClipboardImport();
     }
 
     internal void 
@@ -2004,7 +2004,7 @@ object
 System.EventArgs
  e)
     {
-      this.Main.ExportProfile();
+      this.Main.CopyForExternal();
     }
   }
 

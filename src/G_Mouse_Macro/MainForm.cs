@@ -209,42 +209,43 @@ namespace G_Mouse_Macro
 
         private void BuildPage(Control page)
         {
-            Panel topPanel = CreateCardPanel(page);
-            Panel bodyPanel = CreateCardPanel(page);
-            RegisterLayoutAction(page, LayoutTopPanels);
+            CardPanel topPanel = CreateCardPanel(page);
+            CardPanel bodyPanel = CreateCardPanel(page);
+            MainLayoutHandlers handlers = new() { Host = page, Main = this, TopPanel = topPanel, BodyPanel = bodyPanel };
+            RegisterLayoutAction(page, handlers.LayoutTopPanels);
 
             CreateHeaderLabel(topPanel, IDS_LIST_TITLE);
             CreateLabel(topPanel, LBL_CATEGORY, Margin, 58, null, null);
             categoryDropdown = CreateDropdown(topPanel, 110, 53, 210); categoryDropdown.ForeColor = Theme.Bright;
-            categoryDropdown.SelectionChanged += OnCategoryChanged;
+            categoryDropdown.SelectionChanged += handlers.OnCategoryChanged;
             CreateLabel(topPanel, LBL_ON, 354, 58, null, null);
             actionDropdown = CreateDropdown(topPanel, 434, 53, 230); actionDropdown.ForeColor = Theme.Bright;
-            actionDropdown.SelectionChanged += OnCategoryIndexChanged;
+            actionDropdown.SelectionChanged += handlers.OnCategoryIndexChanged;
 
             CreateHeaderLabel(bodyPanel, IDS_CONFIG_TITLE);
-            Hint = CreateLabel(bodyPanel, LBL_REPEAT, 0, 21, Theme.Sub, Theme.Label);
+            handlers.Hint = CreateLabel(bodyPanel, LBL_REPEAT, 0, 21, Theme.Sub, Theme.Label);
 
             enableToggle = new ToggleSwitch { Location = new Point(0, 16), Parent = bodyPanel };
-            enableToggle.CheckedChanged += OnFilterRefresh;
+            enableToggle.CheckedChanged += handlers.OnFilterRefresh;
 
             System.Windows.Forms.Label extraLabel = CreateWrappedLabel(bodyPanel, LBL_EXTRA, Margin, 46, 600, DefaultSlotValue, Theme.Sub, Theme.SubSoft);
             AlignRightWithMargin(extraLabel, Margin);
             blockPanel = new Panel { Location = new Point(Margin, 74), BackColor = Theme.CardAlt, AutoScroll = true, Parent = bodyPanel };
-            blockPanel.HandleCreated += ApplyExplorerTheme;
+            blockPanel.HandleCreated += handlers.ApplyExplorerTheme;
 
-            FooterButtons = new List<FlatButton>();
-            AddFooterButton(IDS_TYPE_CLICK, successColor, AddWaitStep);
-            AddFooterButton(IDS_TYPE_KEYS, accentColor, AddClickStep);
-            AddFooterButton(IDS_TYPE_DELAY, blueAccent, AddMoveStep);
-            AddFooterButton(IDS_TYPE_RUN, accentColor2, AddPauseStep);
-            AddFooterButton(IDS_TYPE_SERVER, accentColor2, AddRepeatBlock);
+            handlers.FooterButtons = new List<FlatButton>();
+            handlers.AddFooterButton(IDS_TYPE_CLICK, successColor, handlers.AddWaitStep);
+            handlers.AddFooterButton(IDS_TYPE_KEYS, accentColor, handlers.AddClickStep);
+            handlers.AddFooterButton(IDS_TYPE_DELAY, blueAccent, handlers.AddMoveStep);
+            handlers.AddFooterButton(IDS_TYPE_RUN, accentColor2, handlers.AddPauseStep);
+            handlers.AddFooterButton(IDS_TYPE_SERVER, accentColor2, handlers.AddRepeatBlock);
 
-            DiscardButton = CreateAccentButton(bodyPanel, IDS_SAVE_BTN, 0, 0, 160, 38);
-            DiscardButton.Click += OnSaveClicked;
-            ConfirmButton = CreateFlatButton(bodyPanel, IDS_SAVED, 0, 0, 140, 38, Theme.Muted, null);
-            ConfirmButton.Click += OnLoadClicked;
+            handlers.DiscardButton = CreateAccentButton(bodyPanel, IDS_SAVE_BTN, 0, 0, 160, 38);
+            handlers.DiscardButton.Click += handlers.OnSaveClicked;
+            handlers.ConfirmButton = CreateFlatButton(bodyPanel, IDS_SAVED, 0, 0, 140, 38, Theme.Muted, null);
+            handlers.ConfirmButton.Click += handlers.OnLoadClicked;
 
-            RegisterLayoutAction(bodyPanel, LayoutFooter);
+            RegisterLayoutAction(bodyPanel, handlers.LayoutFooter);
         }
 
         private void AddMacro(MacroStep step)

@@ -56,7 +56,7 @@ namespace G_Mouse_Macro
                 { g.DrawLine(divider, cx, tx + 2, cx, split); g.DrawLine(divider, body.X + 3, split, body.Right - 3, split); }
 
                 RectangleF wheel = new RectangleF(cx - 6, tx + 14, 12, 36);
-                using (GraphicsPath wheelPath = Theme.Round(wheel, 6f))
+                using (GraphicsPath wheelPath = Theme.RoundedPath(wheel, 6f))
                 using (SolidBrush wheelFill = new SolidBrush(Color.White))
                 {
                     // The glow is painted before the wheel fill so it shows only as a halo around
@@ -71,8 +71,8 @@ namespace G_Mouse_Macro
                 float sideX = body.X - 4;
                 RectangleF leftSide = new RectangleF(sideX, tx + 94, 9, 26);
                 RectangleF rightSide = new RectangleF(sideX, tx + 128, 9, 26);
-                using (GraphicsPath leftPath = Theme.Round(leftSide, 3))
-                using (GraphicsPath rightPath = Theme.Round(rightSide, 3))
+                using (GraphicsPath leftPath = Theme.RoundedPath(leftSide, 3))
+                using (GraphicsPath rightPath = Theme.RoundedPath(rightSide, 3))
                 using (SolidBrush leftFill = new SolidBrush(selectedIndex == 3 ? Color.White : Theme.Line))
                 using (SolidBrush rightFill = new SolidBrush(selectedIndex == 4 ? Color.White : Theme.Line))
                 using (Pen sideOutline = new Pen(Color.FromArgb(140, 191, 219, 254), 1.2f))

@@ -69,7 +69,7 @@ public static class BugReporter
                     CollectProcesses(),
                     logSnapshot,
                     DateTimeOffset.UtcNow.ToUnixTimeSeconds()),
-                AppJsonSerializerContext.Default.MouseMacroConfigTypeInfo);
+                AppJsonSerializerContext.Default.BugReportPayload);
 
             using var client = new HttpClient();
             // Crash reports give up after 6 s, user reports after 20 s.
