@@ -415,7 +415,7 @@ namespace G_Mouse_Macro
             List<MacroEntry>? entries = null;
             try { entries = JsonSerializer.Deserialize<List<MacroEntry>>(Clipboard.GetText()); }
             catch (JsonException) { }
-            if (entries == null)
+            if (entries == null || entries.Any(entry => entry == null))
             {
                 ToastError("The clipboard holds no macros.", "Load");
                 return;
