@@ -91,10 +91,10 @@ namespace G_Mouse_Macro
             UpdateMacroTiming();
             ReloadMacro();
             RefreshMacroList();
+            ApplyPriority();
             RefreshStatus();
             isInitializing = false;
 
-            ApplyPriority();
             TopMost = settings.IsRecording;
             startHidden = settings.IsPaused;
             SelectPage(1);
