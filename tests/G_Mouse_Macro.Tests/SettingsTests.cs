@@ -25,6 +25,9 @@ namespace G_Mouse_Macro.Tests
 
         private static MacroProfile Saved => MainForm.LoadSettings2();
 
+        // Only root may raise the process priority on Linux.
+        private static bool Root => Environment.UserName == "root";
+
         private static ProcessPriorityClass Priority()
         {
             using Process process = Process.GetCurrentProcess();
@@ -38,8 +41,9 @@ namespace G_Mouse_Macro.Tests
             Assert.True(form.TopMost && Toggle(form, "repeatToggle").IsOn);
 
             Ui.Click(Toggle(form, "priorityToggle"));
-            Assert.Equal(ProcessPriorityClass.High, Priority());
-            Assert.Equal("High", Rows(form)[1].Text);
+            if (Root)
+                Assert.Equal(ProcessPriorityClass.High, Priority());
+            Assert.Equal(Priority().ToString(), Rows(form)[1].Text);
             Ui.Click(Toggle(form, "soundToggle"));
             Assert.Equal("Yes", Rows(form)[4].Text);
             Ui.Click(Toggle(form, "repeatToggle"));
@@ -73,8 +77,7 @@ namespace G_Mouse_Macro.Tests
             List<Label> rows = Rows(form);
             Assert.All(rows, row => Assert.Same(Page(form), row.Parent.Parent));
             Assert.Contains(rows[0].Text, new[] { "Administrator", "Standard" });
-            Assert.Equal(Priority().ToString(), rows[1].Text);
-            Assert.Equal("High", rows[1].Text);
+            Assert.Equal(Root ? "High" : Priority().ToString(), rows[1].Text);
             Assert.Equal("Granted", rows[2].Text);
             Assert.Matches(new Regex(@"^\d+\D\d MB$"), rows[3].Text);
             Assert.Equal(("Yes", Theme.Success), (rows[4].Text, rows[4].ForeColor));
