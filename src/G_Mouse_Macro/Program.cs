@@ -206,7 +206,7 @@ namespace G_Mouse_Macro
         BlockRow CreateBlockRow(string kind, int primaryIndex, int secondaryIndex, string infoText, string title, bool enabled = true, int h = 42)
         {
             // Rows of kind pause override the kind colour with accentColor2 faded to 0.22. The
-            // title label is named "title" so it can be found by name.
+            // title label is named Get(253) so LayoutRows can find it by name.
             var row = new BlockRow { Accent = MainForm.GetKindColor(kind), Kind = kind, TextColorIndex = primaryIndex, BackColorIndex = secondaryIndex, KeyLabel = infoText, BackColor = MainForm.Theme.CardBack, RowHeight = h, Height = h, Enabled = enabled, Parent = this.blockPanel }; if (kind == "pause") row.Accent = MainForm.Theme.Fade(MainForm.accentColor2, 0.22f); var label = new System.Windows.Forms.Label(); label.Text = title; label.Font = MainForm.Theme.TitleFont; label.ForeColor = System.Drawing.Color.White; label.BackColor = System.Drawing.Color.Transparent; label.AutoSize = false; label.AutoEllipsis = true; label.TextAlign = System.Drawing.ContentAlignment.MiddleLeft; label.Name = GSafeObfuscate.Runtime.StringDecryptor.Get(253); label.Parent = row; label.Height = h; return row;
         }
 
