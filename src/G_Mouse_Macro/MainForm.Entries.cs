@@ -325,7 +325,7 @@ namespace G_Mouse_Macro
         {
             int index = intervalDropdown.SelectedIndex;
             if (index >= 0)
-                infoLabel.Text = TranslateFormat("{0} macros in {1}", GetWeaponNames(allCategories[index]).Length, GetCategoryLabel(allCategories[index]));
+                infoLabel.Text = TranslateFormat("Macros in {1}: {0}", GetWeaponNames(allCategories[index]).Length, GetCategoryLabel(allCategories[index]));
         }
 
         private void CreateMacro()
@@ -392,7 +392,7 @@ namespace G_Mouse_Macro
             try
             {
                 settings.Save();
-                ToastInfo(TranslateFormat("{0} macros saved.", macroList.Items.Count), "Save Macro");
+                ToastInfo(TranslateFormat("Macros saved: {0}", macroList.Items.Count), "Save Macro");
             }
             catch (Exception ex) { ToastError(ex.Message, "Save Macro"); }
         }
@@ -403,7 +403,7 @@ namespace G_Mouse_Macro
         private void CopyForExternal()
         {
             Clipboard.SetText(JsonSerializer.Serialize(macroList.Items.Cast<MacroEntry>().ToList()));
-            ToastInfo(TranslateFormat("{0} macros copied.", macroList.Items.Count), "Copy");
+            ToastInfo(TranslateFormat("Macros copied: {0}", macroList.Items.Count), "Copy");
         }
 
         /// <summary>
@@ -422,7 +422,7 @@ namespace G_Mouse_Macro
             }
             int added = entries.Count(entry => Enum.IsDefined(typeof(MacroCategory), entry.Category) && AddMacroEntry(entry.Category, entry.DisplayText ?? ""));
             SaveState();
-            ToastInfo(TranslateFormat("{0} macros loaded.", added), "Load");
+            ToastInfo(TranslateFormat("Macros loaded: {0}", added), "Load");
         }
 
         // ==================== Hotkeys page ====================

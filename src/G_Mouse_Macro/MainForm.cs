@@ -89,9 +89,9 @@ namespace G_Mouse_Macro
         /// </summary>
         private static Color GetKindColor(string kind) => kind switch
         {
-            "click" => accentColor,
-            "keys" => successColor,
-            "server" => blueAccent,
+            _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(207) => accentColor,
+            _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(208) => successColor,
+            _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(209) => blueAccent,
             _ => accentColor2
         };
         private static void DrawIcon(Graphics g, string kind, int button, int action, string text, Rectangle r, bool enabled)
@@ -108,7 +108,7 @@ namespace G_Mouse_Macro
 
             switch (kind)
             {
-                case "click":
+                case var _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(207):
                     using (var path = Theme.RoundedPath(new RectangleF(x + 5f, y + 1f, 19f, 27f), 8f))
                     {
                         g.FillPath(fill, path);
@@ -141,7 +141,7 @@ namespace G_Mouse_Macro
                     DrawStatusIcon(g, x + 20f, y + 17f, action, opacity);
                     break;
 
-                case "keys":
+                case var _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(208):
                     using (var path2 = Theme.RoundedPath(new RectangleF(x + 3f, y + 2f, 26f, 24f), 5f))
                     {
                         g.FillPath(fill, path2);
@@ -156,14 +156,14 @@ namespace G_Mouse_Macro
                     DrawStatusIcon(g, x + 22f, y + 19f, action, opacity);
                     break;
 
-                case "delay":
+                case var _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(210):
                     g.FillEllipse(fill, x + 4f, y + 3f, 24f, 24f);
                     g.DrawEllipse(stroke, x + 4f, y + 3f, 24f, 24f);
                     g.DrawLine(stroke, x + 16f, y + 15f, x + 16f, y + 8f);
                     g.DrawLine(stroke, x + 16f, y + 15f, x + 21f, y + 18f);
                     break;
 
-                case "process":
+                case var _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(211):
                     // The arc starts at 20° and sweeps 280°, so it ends at 300°. With y pointing
                     // down, that point is (cx + rr·cos 300°, cy + hr·sin 300°), which is (cx +
                     // 0.5·rr, cy − 0.866·hr). endX and endY put the arrowhead on the open end of
@@ -175,7 +175,7 @@ namespace G_Mouse_Macro
                     g.FillPolygon(fill, head);
                     break;
 
-                case "server":
+                case var _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(209):
                     g.DrawEllipse(strokeI, x + 8f, y + 7f, 16f, 16f);
                     g.DrawLine(strokeI, x + 16f, y + 1f, x + 16f, y + 29f);
                     g.DrawLine(strokeI, x + 2f, y + 15f, x + 30f, y + 15f);

@@ -148,7 +148,7 @@ namespace G_Mouse_Macro.Tests
             File.Delete(Ui.SettingsPath);
             Ui.Click(Ui.Find<FlatButton>(f, "Save Macro"));
             Assert.Equal(Names(f), Saved().Labels.Values);
-            Assert.Contains("3 macros saved.", Toast(f));
+            Assert.Contains("Macros saved: 3", Toast(f));
             f.Close();
         }
 
@@ -196,7 +196,7 @@ namespace G_Mouse_Macro.Tests
             Load(f, JsonSerializer.Serialize(entries));
             Assert.Equal(new[] { "Alpha", "Gamma" }, Saved().Labels.Where(pair => pair.Key.StartsWith("Variant0")).Select(pair => pair.Value));
             Assert.Equal(4, Saved().Labels.Count);
-            Assert.Contains("1 macros loaded.", Toast(f));
+            Assert.Contains("Macros loaded: 1", Toast(f));
             f.Close();
         }
 
