@@ -86,17 +86,21 @@ namespace G_Mouse_Macro
 
             public static GraphicsPath RoundedPath(RectangleF r, float radius)
             {
-                float d = Math.Min(radius * 2f, Math.Min(r.Width, r.Height));
+                return RoundedPath(r, radius, radius);
+            }
+
+            /// <summary>
+            /// A rectangle whose top corners have one radius and bottom corners another.
+            /// </summary>
+            public static GraphicsPath RoundedPath(RectangleF r, float topRadius, float bottomRadius)
+            {
+                float side = Math.Min(r.Width, r.Height);
+                float top = Math.Min(topRadius * 2f, side), bottom = Math.Min(bottomRadius * 2f, side);
                 var path = new GraphicsPath();
-                if (d <= 0f)
-                {
-                    path.AddRectangle(r);
-                    return path;
-                }
-                path.AddArc(r.X, r.Y, d, d, 180f, 90f);
-                path.AddArc(r.Right - d, r.Y, d, d, 270f, 90f);
-                path.AddArc(r.Right - d, r.Bottom - d, d, d, 0f, 90f);
-                path.AddArc(r.X, r.Bottom - d, d, d, 90f, 90f);
+                path.AddArc(r.X, r.Y, top, top, 180f, 90f);
+                path.AddArc(r.Right - top, r.Y, top, top, 270f, 90f);
+                path.AddArc(r.Right - bottom, r.Bottom - bottom, bottom, bottom, 0f, 90f);
+                path.AddArc(r.X, r.Bottom - bottom, bottom, bottom, 90f, 90f);
                 path.CloseFigure();
                 return path;
             }
