@@ -158,6 +158,7 @@ namespace G_Mouse_Macro
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
+            settings.Save();
             trayIcon.Dispose();
             base.OnFormClosed(e);
         }

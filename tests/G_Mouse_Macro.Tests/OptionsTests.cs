@@ -59,7 +59,11 @@ namespace G_Mouse_Macro.Tests
         [Fact]
         public void StayHiddenOnStartupOpensInTheTray()
         {
-            MainForm form = Ui.Open("{\"IsPaused\": true}");
+            MainForm first = Ui.Open();
+            Ui.Get<CheckBox>(first, "startupToggle").Checked = true;
+            first.Close();
+
+            MainForm form = Ui.Open(File.ReadAllText(Ui.SettingsPath));
             Assert.False(form.Visible);
             Tray(form).ContextMenuStrip.Items[0].PerformClick();
             Assert.True(form.Visible);
