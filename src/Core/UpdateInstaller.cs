@@ -101,6 +101,7 @@ public static class UpdateInstaller
                 var actual = await Task.Run(() => ComputeSha256(zipPath), cancellation).ConfigureAwait(true);
                 if (!string.Equals(actual, sha256.Trim(), StringComparison.OrdinalIgnoreCase))
                 {
+                    TryDeleteDirectory(tempRoot);
                     return GSafeObfuscate.Runtime.StringDecryptor.Get(77);
                 }
             }
@@ -127,6 +128,7 @@ public static class UpdateInstaller
                 var exeCandidates = Directory.GetFiles(packageRoot, GSafeObfuscate.Runtime.StringDecryptor.Get(79));
                 if (exeCandidates.Length == 0)
                 {
+                    TryDeleteDirectory(tempRoot);
                     return GSafeObfuscate.Runtime.StringDecryptor.Get(80);
                 }
 
@@ -146,6 +148,7 @@ public static class UpdateInstaller
                         !skipNames.Contains(Path.GetFileName(file)));
                     if (consoleCandidate == null)
                     {
+                        TryDeleteDirectory(tempRoot);
                         return GSafeObfuscate.Runtime.StringDecryptor.Get(82);
                     }
 

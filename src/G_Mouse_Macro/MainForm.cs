@@ -31,9 +31,9 @@ namespace G_Mouse_Macro
             tb.Parent = parent;
             StyleTextBox(txt, parent);
             tb.ValueChanged += (s, e) => { txt.Text = tb.Value.ToString(); onUpdate(tb.Value); };
-            // Typed values are clamped to min..max before they reach the slider. Empty or
-            // non-numeric text leaves the slider unchanged.
-            txt.TextChanged += (s, e) => { if (int.TryParse(txt.Text, out int val)) { tb.Value = Math.Clamp(val, min, max); onUpdate(val); } };
+            // Typed values are clamped to min..max before they reach the slider and onUpdate.
+            // Empty or non-numeric text leaves the slider unchanged.
+            txt.TextChanged += (s, e) => { if (int.TryParse(txt.Text, out int val)) { tb.Value = Math.Clamp(val, min, max); onUpdate(tb.Value); } };
             // Only digits and control keys such as Backspace get through, so a minus sign cannot
             // be typed.
             txt.KeyPress += (s, e) => { if (!char.IsDigit(e.KeyChar) && !char.IsControl(e.KeyChar)) e.Handled = true; };

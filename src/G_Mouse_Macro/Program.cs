@@ -177,7 +177,7 @@ namespace G_Mouse_Macro
                 // would change the collection mid-loop. Remove does not dispose, so each control
                 // is disposed explicitly.
                 foreach (var control in this.blockPanel.Controls.OfType<System.Windows.Forms.Control>().ToList()) { this.blockPanel.Controls.Remove(control); control.Dispose(); }
-                this.AddInfoLabel(this.Translate("Setup_Settings") + (this.isRunning ? "  -  " + this.Translate("Simple_Type_2_Delay_Title") + " Simple_Type_2_Mins_Unit" : ""));
+                this.AddInfoLabel(this.Translate("Setup_Settings") + (this.isRunning ? "  -  " + this.Translate("Simple_Type_2_Delay_Title") + " " + this.Translate("Simple_Type_2_Mins_Unit") : ""));
                 foreach (var block in this.managerBlocks) this.AddBlockRow(block);
                 this.AddInfoLabel(this.Translate("Simple_Type_2_Sequence"));
                 // An empty sequence gets a muted warning line in place of step rows.

@@ -213,6 +213,19 @@ namespace G_Mouse_Macro.Tests
         }
 
         [Fact]
+        public void TypedSliderValueIsClampedBeforeItIsStored()
+        {
+            MainForm f = Ui.Open(Json(3));
+            var box = new TextBox();
+            var slider = new FlatSlider();
+            int stored = 0;
+            Ui.Call(f, "BindSlider", new Panel(), box, slider, 1, 100, (Action<int>)(value => stored = value));
+            box.Text = "500";
+            Assert.Equal((100, 100), (slider.Value, stored));
+            f.Close();
+        }
+
+        [Fact]
         public void EnableToggleDisablesBlockRowsAndIsSaved()
         {
             MainForm f = Ui.Open(Json(3, Seq(210)));
