@@ -1,238 +1,101 @@
-using System.Linq;
+using System;
+using System.Windows.Forms;
+using System.Runtime.InteropServices;
+using System.Threading;
 
 namespace G_Mouse_Macro
 {
-    public partial class MainForm : System.Windows.Forms.Form
+    [System.Runtime.Versioning.SupportedOSPlatform("windows")]
+    static class Program
     {
-        System.Collections.Generic.List<MgrBlock> BuildBlocks()
-        {
-            var builder = new BlockBuilder
-            {
-                Main = this,
-                Blocks = new System.Collections.Generic.List<MgrBlock>(),
-            };
-            // Any category not listed here yields an empty block list.
-            switch (this.currentCategory)
-            {
-                case MacroCategory.Variant0:
-                    // Branch order matters here. The recoil checks win over the melee check, which
-                    // wins over the no-weapon check. Each branch binds the Prank slider to a
-                    // different builder setter.
-                    if (this.HasRecoilControl() || this.HasSpecialRecoil())
-                    {
-                        builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Click"), 0, 0, "");
-                        builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                        builder.AddTextBlock("pause", this.Translate("Simple_Type_2_Pause"), 0, 0, "");
-                        builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
-                        builder.AddDelayRow(0);
-                    }
-                    else if (this.HasMeleeRecoil())
-                    {
-                        builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Click"), 0, 0, "");
-                        builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                        builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
-                        builder.AddDelayRow(0);
-                        builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, new System.Action<int>(builder.SetHoldTime), 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
-                        builder.AddSettingSlider("arrowUp", this.Translate("Simple_Type_2_Tile_Skip_Title"), 9, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    }
-                    else if (this.HasNoWeapon())
-                    {
-                        builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Position"), 0, 0, "");
-                        builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, new System.Action<int>(builder.SetReleaseTime), 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
-                        builder.AddSettingSlider("arrowUp", this.Translate("Simple_Type_2_Tile_Timer_Title"), 2, 0, 200, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                        builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
-                        builder.AddDelayRow(0);
-                    }
-                    else
-                    {
-                        builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Click"), 0, 0, "");
-                        builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                        builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
-                        builder.AddDelayRow(0);
-                        builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, new System.Action<int>(builder.SetIntervalTime), 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
-                        builder.AddSettingSlider("arrowUp", this.Translate("Simple_Type_2_Tile_Skip_Title"), 9, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    }
-                    break;
-                case MacroCategory.Variant3:
-                    builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Click"), 0, 0, "");
-                    builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
-                    builder.AddTimingRows();
-                    builder.AddCountRow();
-                    break;
-                case MacroCategory.Variant1:
-                case MacroCategory.Variant2:
-                    // Variant1 and Variant2 share the same rows, except that Variant1 first adds
-                    // the position header and jitter slider.
-                    if (this.currentCategory == MacroCategory.Variant1)
-                    {
-                        builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Position"), 1, 0, "");
-                        builder.AddCallbackSlider("circle", this.Translate("Simple_Type_2_Tile_Position_Title"), this.RepeatLimit, new System.Action<int>(builder.SetJitter), 0, 500, 1, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    }
-                    builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Click"), 0, 0, "");
-                    builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
-                    builder.AddTimingRows();
-                    builder.AddCountRow();
-                    break;
-                case MacroCategory.Variant4:
-                    builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Position"), 1, 0, "");
-                    builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Position_Simple_Mine_Title"), 1, 0, 500, 1, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Click"), 0, 0, "");
-                    builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Wait"), 1, 1, "");
-                    // The drag slider appears for Variant4 only when burstMode is nonzero.
-                    if (this.burstMode != 0)
-                    {
-                        builder.AddSettingSlider("moveDown", this.Translate("Simple_Type_2_Tile_Drag_Title"), 7, 0, 200, 0, 2, "Simple_Type_2_Tile_Drag_Time", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    }
-                    builder.AddCountRow();
-                    break;
-                case MacroCategory.Variant5:
-                    builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Position"), 1, 0, "");
-                    builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Position_Simple_Mine_Title"), 1, 0, 2000, 1, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Wait"), 1, 1, "");
-                    builder.AddSettingSlider("arrowUp", this.Translate("Simple_Type_2_Tile_Timer_Title"), 8, 0, 1000, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    builder.AddSettingSlider("moveDown", this.Translate("Simple_Type_2_Tile_Drag_Title"), 7, 0, 200, 0, 2, "Simple_Type_2_Tile_Drag_Time_2", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    builder.AddSettingSlider("arrowUp", this.Translate("Simple_Type_2_Tile_Wait_Title"), 10, 1, 5000, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
-                    break;
-            }
-            return builder.Blocks;
-        }
+        private const string SingleInstanceMutexName = @"Local\GMacro_SingleInstance_v1";
+        // 전용 Auto-reset 이벤트: 실행 중 인스턴스에 "창 표시" 요청을 보낸다
+        private const string ShowEventName = @"Local\GMacro_ShowExisting_v1";
 
-        void ReloadMacro()
+        /// <summary>
+        /// 해상도 타이밍 제어를 위해 시스템 타이머 간격을 0.5 ms(5000)로 강제 설정한다.
+        /// Windows 기본값 15.6 ms 타이머 틱을 우회해 Thread.Sleep 등 스케줄링을 정밀하게 만든다.
+        /// </summary>
+        [DllImport("ntdll.dll", EntryPoint = "NtSetTimerResolution", SetLastError = true)]
+        private static extern int NtSetTimerResolution(int DesiredResolution, bool SetResolution, out int CurrentResolution);
+
+        [STAThread]
+        static void Main()
         {
-            // ReloadMacro does nothing until both the block panel and the category dropdown exist.
-            if (this.blockPanel == null || this.categoryDropdown == null) return;
-            // The dropdowns are synced before the blocks and steps are rebuilt from
-            // currentCategory.
-            this.SyncDropdowns();
-            this.managerBlocks = this.BuildBlocks();
-            this.macroSteps = new System.Collections.Generic.List<MacroStep>();
-            foreach (var step in this.actions)
+            AppBootstrap.Initialize();
+
+            // 단일 인스턴스 실행 보장.
+            // 정상 종료 직후 Mutex가 아직 완전히 해제되지 않은 찰나를 대비해, 소유권을
+            // 얻을 때까지 300 ms 간격으로 최대 6회 재시도한다.
+            bool createdNew = false;
+            Mutex mutex = null;
+            // At most six attempts with a 300 ms sleep after each failure, so a second copy waits
+            // about 1.8 s before deferring. Each earlier handle is disposed, so only the last
+            // Mutex stays open.
+            for (int attempt = 0; attempt < 6 && !createdNew; attempt++)
             {
-                if (step.Label == "circle" || step.Label == "moveDown")
+                mutex?.Dispose();
+                mutex = new Mutex(true, SingleInstanceMutexName, out createdNew);
+                if (!createdNew) Thread.Sleep(300);
+            }
+            if (!createdNew)
+            {
+                // 이미 실행 중 → 전용 이벤트로 기존 인스턴스에 "창 표시"를 요청한다. (실패해도 무해)
+                try
                 {
-                    if (step.Repeats >= 2)
+                    // OpenExisting throws if the running copy has not created the event yet, and
+                    // the catch turns that into a no-op.
+                    using (var ev = EventWaitHandle.OpenExisting(ShowEventName))
+                        ev.Set();
+                }
+                catch { }
+                MainForm.LoadSettings2();
+                if (mutex != null) mutex.Dispose();
+                return;
+            }
+
+            // 하드웨어 타이밍을 위해 타이머 정밀도를 강제로 0.5ms(5000)로 높입니다.
+            int current;
+            // The return status is not checked. If the call fails, the app keeps the default timer
+            // resolution.
+            NtSetTimerResolution(5000, true, out current);
+
+            // The event is auto-reset, so each wait consumes one signal. Several Set calls made
+            // before the listener wakes collapse into a single show.
+            EventWaitHandle showEvent = new EventWaitHandle(false, EventResetMode.AutoReset, ShowEventName);
+            try
+            {
+                MainForm controller = new MainForm();
+
+                // 전용 "창 표시 요청" 대기 스레드 — 커널 이벤트 대기 + 콜백만 실행
+                Thread showThread = new Thread(() =>
+                {
+                    while (true)
                     {
-                        // A circle or moveDown step with two or more repeats is split into two
-                        // steps with the same Duration. The first has Repeats 0 and Button 10, and
-                        // the second has Repeats 1 and the original Button. For example, a circle
-                        // step with Repeats 3 and Duration 50 becomes (Repeats 0, Button 10) then
-                        // (Repeats 1, original Button), both with Duration 50.
-                        this.macroSteps.Add(new MacroStep { Label = step.Label, Duration = step.Duration, Repeats = 0, Button = 10 });
-                        this.macroSteps.Add(new MacroStep { Label = step.Label, Duration = step.Duration, Repeats = 1, Button = step.Button });
-                        continue;
+                        try { showEvent.WaitOne(); }
+                        catch { break; } // 앱 종료로 핸들 Dispose 시 탈출
+
+                        try { controller.RunOnUiThread(); }
+                        catch { break; } // 폼 핸들 파괴(정상 종료) 후 Invoke 예외
                     }
-                }
-                // All other steps pass through via Clone, including circle or moveDown steps with
-                // fewer than two repeats.
-                this.macroSteps.Add(step.Clone());
-            }
-            this.isRunning = this.interruptRequested;
-            this.suppressChange = true;
-            // The finally clause clears suppressChange even if setting IsOn throws.
-            try { this.enableToggle.IsOn = this.isRunning; } finally { this.suppressChange = false; }
-            this.RenderRows(false);
-        }
+                });
+                // As a background thread, it does not keep the process alive after Application.Run
+                // returns.
+                showThread.IsBackground = true;
+                showThread.Name = "G-Macro window-show listener";
+                showThread.Start();
 
-        void SyncDropdowns()
-        {
-            // suppressChange stays raised for every programmatic Items and SelectedIndex change
-            // below. The finally clause always clears it, even if one of them throws.
-            this.suppressChange = true;
-            try
+                Application.Run(controller);
+            }
+            finally
             {
-                // A category is listed only if it has an enabled entry, but the current category
-                // is always appended so it keeps an index. The dropdown items are rebuilt only
-                // when that list changes, which leaves an unchanged dropdown untouched.
-                var visible = new System.Collections.Generic.List<MacroCategory>(); foreach (var category in MainForm.allCategories) if (this.FindEnabledIndex(category) >= 0) visible.Add(category); if (!visible.Contains(this.currentCategory)) visible.Add(this.currentCategory); if (!this.categoryHistory.SequenceEqual(visible)) { this.categoryHistory.Clear(); this.categoryHistory.AddRange(visible); this.categoryDropdown.Items.Clear(); foreach (var category in visible) this.categoryDropdown.Items.Add(this.GetCategoryLabel(category)); }
-                // categoryIndex is never -1 here, because the current category was guaranteed a
-                // place in categoryHistory above. SelectedIndex is assigned only when it differs.
-                var categoryIndex = this.categoryHistory.IndexOf(this.currentCategory); if (this.categoryDropdown.SelectedIndex != categoryIndex) this.categoryDropdown.SelectedIndex = categoryIndex;
-                // Action entries are the enabled ones plus the selected one, even if disabled.
-                // Items are rebuilt when the category switches or that set changes. Newlines are
-                // flattened so each name fits on one dropdown line.
-                var names = this.GetWeaponNames(this.currentCategory); var selected = this.GetCategoryIndex(this.currentCategory); var indexes = new System.Collections.Generic.List<int>(); for (int index = 0; index < names.Length; index++) if (this.IsEntryEnabled(this.currentCategory, index) || index == selected) indexes.Add(index); if (this.lastCategory != this.currentCategory || !this.macroIndexes.SequenceEqual(indexes)) { this.lastCategory = this.currentCategory; this.macroIndexes.Clear(); this.macroIndexes.AddRange(indexes); this.actionDropdown.Items.Clear(); foreach (var index in indexes) this.actionDropdown.Items.Add(names[index].Replace("\n", " "));
-                }
-                // If selected is not among the listed indexes, IndexOf gives -1 and the action
-                // dropdown ends up with no selection.
-                var actionIndex = this.macroIndexes.IndexOf(selected); if (this.actionDropdown.SelectedIndex != actionIndex) this.actionDropdown.SelectedIndex = actionIndex;
+                if (showEvent != null) showEvent.Dispose();
             }
-            finally { this.suppressChange = false; }
-        }
 
-        void RenderRows(bool scrollToEnd = false)
-        {
-            // The AutoScrollPosition getter reports the offset as a negative Y, so it is negated
-            // here. The setter on line 155 takes the positive value.
-            int scrollY = -this.blockPanel.AutoScrollPosition.Y;
-            this.blockPanel.SuspendLayout();
-            try
-            {
-                // The scroll is reset to the origin while the controls are replaced. The saved
-                // scrollY is restored after LayoutRows.
-                this.blockPanel.AutoScrollPosition = new System.Drawing.Point(0, 0);
-                // ToList takes a snapshot because removing from Controls while enumerating it
-                // would change the collection mid-loop. Remove does not dispose, so each control
-                // is disposed explicitly.
-                foreach (var control in this.blockPanel.Controls.OfType<System.Windows.Forms.Control>().ToList()) { this.blockPanel.Controls.Remove(control); control.Dispose(); }
-                this.AddInfoLabel(this.Translate("Setup_Settings") + (this.isRunning ? "  -  " + this.Translate("Simple_Type_2_Delay_Title") + " " + this.Translate("Simple_Type_2_Mins_Unit") : ""));
-                foreach (var block in this.managerBlocks) this.AddBlockRow(block);
-                this.AddInfoLabel(this.Translate("Simple_Type_2_Sequence"));
-                // An empty sequence gets a muted warning line in place of step rows.
-                if (this.macroSteps.Count == 0) this.AddInfoLabel(this.Translate("Simple_Warning_Macro_Steps_Zero"), true);
-                for (int index = 0; index < this.macroSteps.Count; index++) this.BuildStepRow(index);
-            }
-            finally { this.blockPanel.ResumeLayout(); }
-            this.LayoutRows();
-            // 100000 only needs to be larger than any real scroll range, since the panel clamps it
-            // to the bottom. Any exception from restoring the position is swallowed so a render
-            // never fails on scrolling.
-            try { this.blockPanel.AutoScrollPosition = new System.Drawing.Point(0, scrollToEnd ? 100000 : scrollY); } catch { }
-        }
-
-        void AddInfoLabel(string text, bool muted = false)
-        {
-            var label = new System.Windows.Forms.Label { Text = text };
-            label.Font = muted ? MainForm.Theme.SmallFont : MainForm.Theme.TitleFont;
-            label.ForeColor = muted ? MainForm.Theme.MutedText : MainForm.Theme.TextColor;
-            label.BackColor = System.Drawing.Color.Transparent;
-            // Setting Parent last appends the label to blockPanel, so rows appear in creation
-            // order.
-            label.AutoSize = false; label.TextAlign = System.Drawing.ContentAlignment.MiddleLeft; label.Height = 30; label.Tag = GSafeObfuscate.Runtime.StringDecryptor.Get(252); label.Parent = this.blockPanel;
-        }
-
-        BlockRow CreateBlockRow(string kind, int primaryIndex, int secondaryIndex, string infoText, string title, bool enabled = true, int h = 42)
-        {
-            // Rows of kind pause override the kind colour with accentColor2 faded to 0.22. The
-            // title label is named Get(253) so LayoutRows can find it by name.
-            var row = new BlockRow { Accent = MainForm.GetKindColor(kind), Kind = kind, TextColorIndex = primaryIndex, BackColorIndex = secondaryIndex, KeyLabel = infoText, BackColor = MainForm.Theme.CardBack, RowHeight = h, Height = h, Enabled = enabled, Parent = this.blockPanel }; if (kind == "pause") row.Accent = MainForm.Theme.Fade(MainForm.accentColor2, 0.22f); var label = new System.Windows.Forms.Label(); label.Text = title; label.Font = MainForm.Theme.TitleFont; label.ForeColor = System.Drawing.Color.White; label.BackColor = System.Drawing.Color.Transparent; label.AutoSize = false; label.AutoEllipsis = true; label.TextAlign = System.Drawing.ContentAlignment.MiddleLeft; label.Name = GSafeObfuscate.Runtime.StringDecryptor.Get(253); label.Parent = row; label.Height = h; return row;
-        }
-
-        static System.Windows.Forms.Label CreateCaptionLabel(System.Windows.Forms.Control row, string name, string text, int w) { return new System.Windows.Forms.Label { Text = text, Font = MainForm.Theme.SmallFont, ForeColor = System.Drawing.Color.White, BackColor = System.Drawing.Color.Transparent, AutoSize = false, Size = new System.Drawing.Size(w, 22), TextAlign = System.Drawing.ContentAlignment.MiddleRight, Name = name, Parent = row }; }
-
-        System.Windows.Forms.TextBox CreateNumericBox(System.Windows.Forms.Control row, string name, int value, int min, int max, System.Action<int> set, bool allowNeg = false, int w = 56)
-        {
-            // The binder holds the range and setter. It stays reachable through the three event
-            // handlers attached below.
-            var binder = new NumericBoxBinder { OnValue = set, MinValue = min, MaxValue = max, DefaultValue = value, AllowNegative = allowNeg };
-            var box = new System.Windows.Forms.TextBox { Name = name, Size = new System.Drawing.Size(w, 22), BackColor = System.Drawing.Color.FromArgb(16, 22, 36), ForeColor = System.Drawing.Color.White };
-            box.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle; box.TextAlign = System.Windows.Forms.HorizontalAlignment.Center; box.Font = MainForm.Theme.InputFont; box.Text = binder.DefaultValue.ToString(); box.Parent = row;
-            binder.Input = box;
-            box.TextChanged += binder.ApplyTypedValue; box.Leave += binder.CommitTypedValue; box.KeyPress += binder.FilterKeyPress;
-            return box;
-        }
-
-        void AddBlockRow(MgrBlock b)
-        {
-            var binder = new BlockRowBinder { Block = b };
-            // Block rows are disabled while isRunning is set.
-            var row = this.CreateBlockRow(binder.Block.Kind, binder.Block.OptionA, binder.Block.OptionB, binder.Block.Hint, binder.Block.Title, !this.isRunning, MainForm.RowHeight);
-            // Blocks without input get only the title row, with no caption or number box.
-            if (!binder.Block.IsInteractive) return;
-            CreateCaptionLabel(row, GSafeObfuscate.Runtime.StringDecryptor.Get(254), binder.Block.Unit, 26);
-            this.CreateNumericBox(row, GSafeObfuscate.Runtime.StringDecryptor.Get(255), binder.Block.Value, binder.Block.Min, binder.Block.Max, binder.SetBlockValue, false, 56);
+            // The mutex was taken with initiallyOwned on this thread, so it has to be released
+            // here on the same thread.
+            try { mutex?.ReleaseMutex(); } catch { }
+            if (mutex != null) mutex.Dispose();
         }
     }
 }
