@@ -13,12 +13,12 @@ namespace G_Mouse_Macro
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
     internal static class AppFonts
     {
-        private static readonly System.Drawing.Text.PrivateFontCollection OI_PF =
+        private static readonly System.Drawing.Text.PrivateFontCollection PrivateFonts =
             new System.Drawing.Text.PrivateFontCollection();
 
         // AddMemoryFont에 넘긴 unmanaged 메모리는 애플리케이션 수명 동안 유지해야 하므로
         // 해제하지 않고 보관한다.
-        private static readonly System.Collections.Generic.List<IntPtr> OI_MEM =
+        private static readonly System.Collections.Generic.List<IntPtr> FontMemory =
             new System.Collections.Generic.List<IntPtr>();
 
         /// <summary>Inter 폰트 — 임베디드 리소스 기반 (실패 시 시스템 폰트로 대체)</summary>
@@ -58,11 +58,11 @@ namespace G_Mouse_Macro
                     }
                     var ptr = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(bytes.Length);
                     System.Runtime.InteropServices.Marshal.Copy(bytes, 0, ptr, bytes.Length);
-                    OI_PF.AddMemoryFont(ptr, bytes.Length);
-                    OI_MEM.Add(ptr);
+                    PrivateFonts.AddMemoryFont(ptr, bytes.Length);
+                    FontMemory.Add(ptr);
                     // Both fonts go into one shared collection, so the last family is taken rather
                     // than the first.
-                    return OI_PF.Families.Length == 0 ? null : OI_PF.Families[OI_PF.Families.Length - 1];
+                    return PrivateFonts.Families.Length == 0 ? null : PrivateFonts.Families[PrivateFonts.Families.Length - 1];
                 }
             }
             catch

@@ -37,7 +37,7 @@ namespace G_Mouse_Macro
         private ToggleSwitch enableToggle;
 
         // Macros page
-        private Dropdown categoryDropdown2, intervalDropdown;
+        private Dropdown filterDropdown, intervalDropdown;
         private MacroListBox macroList;
         private Label infoLabel;
         private TextBox hotkeyBox;
@@ -285,7 +285,7 @@ namespace G_Mouse_Macro
         /// </summary>
         private void ApplyFilter()
         {
-            int filter = categoryDropdown2.SelectedIndex;
+            int filter = filterDropdown.SelectedIndex;
             MacroEntry[] entries = GetEntries().Where(entry => filter <= 0 || entry.Category == allCategories[filter - 1]).ToArray();
             macroList.BeginUpdate();
             macroList.Items.Clear();
@@ -435,7 +435,7 @@ namespace G_Mouse_Macro
             mouseDiagram.selectedIndex = slot;
             mouseDiagram.Invalidate();
             for (int i = 0; i < panels.Count; i++)
-                panels[i].BackColor = i == slot ? Theme.BgRaised : Theme.p;
+                panels[i].BackColor = i == slot ? Theme.BgRaised : Theme.CardAlt;
         }
 
         /// <summary>

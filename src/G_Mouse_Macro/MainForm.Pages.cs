@@ -129,15 +129,15 @@ namespace G_Mouse_Macro
             });
             CreateHeaderLabel(listCard, "Filter");
 
-            categoryDropdown2 = CreateDropdown(listCard, 0, 14, 200);
-            categoryDropdown2.ForeColor = Theme.TextSecondary;
-            categoryDropdown2.Items.Add(Translate("All"));
-            foreach (var cat in allCategories) categoryDropdown2.Items.Add(GetCategoryLabel(cat));
+            filterDropdown = CreateDropdown(listCard, 0, 14, 200);
+            filterDropdown.ForeColor = Theme.TextSecondary;
+            filterDropdown.Items.Add(Translate("All"));
+            foreach (var cat in allCategories) filterDropdown.Items.Add(GetCategoryLabel(cat));
             // Set before the handler is attached, so building the page does not run ApplyFilter.
             // Item 0 is "All", and the categories follow in allCategories order.
-            categoryDropdown2.SelectedIndex = 0;
-            categoryDropdown2.SelectionChanged += (_, _) => ApplyFilter();
-            AlignLeftWithMargin(categoryDropdown2, Margin);
+            filterDropdown.SelectedIndex = 0;
+            filterDropdown.SelectionChanged += (_, _) => ApplyFilter();
+            AlignLeftWithMargin(filterDropdown, Margin);
 
             macroList = new MacroListBox { Bounds = new Rectangle(16, 64, 400, 300), Parent = listCard };
             macroList.IsOn = entry => activeKeys.Contains(entry.Command);
@@ -227,14 +227,14 @@ namespace G_Mouse_Macro
             CreateWrappedLabel(appCard, "Choose the language of the interface.", Margin, 88, 420, DefaultSlotValue, null, null);
             var ddLanguage = CreateDropdown(appCard, 0, 66, 220);
             ddLanguage.ForeColor = Theme.TextSecondary;
-            foreach (var name in presetNames) ddLanguage.Items.Add(name);
+            foreach (var name in languageNames) ddLanguage.Items.Add(name);
             // Set before the handler is attached. The handler also ignores reselecting the active
             // index, so the language is applied only on a real change.
-            ddLanguage.SelectedIndex = activeProfileIndex;
+            ddLanguage.SelectedIndex = activeLanguageIndex;
             ddLanguage.SelectionChanged += (_, _) =>
             {
                 var idx = ddLanguage.SelectedIndex;
-                if (idx >= 0 && idx != activeProfileIndex) ApplyLanguage(presetNames[idx]);
+                if (idx >= 0 && idx != activeLanguageIndex) ApplyLanguage(languageNames[idx]);
             };
             AlignLeftWithMargin(ddLanguage, Margin);
             minimizeToggle = CreateToggleRow(appCard, 134, "Minimize to Tray",

@@ -21,9 +21,9 @@ namespace G_Mouse_Macro
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 g.PixelOffsetMode = PixelOffsetMode.HighQuality;
                 float cx = HalfWidth;
-                float tx = OriginY;
-                RectangleF body = new RectangleF(cx - BodyWidth / 2f, tx, BodyWidth, BodyHeight);
-                float split = tx + 76f;
+                float topY = OriginY;
+                RectangleF body = new RectangleF(cx - BodyWidth / 2f, topY, BodyWidth, BodyHeight);
+                float split = topY + 76f;
 
                 using (GraphicsPath sp = new GraphicsPath())
                 {
@@ -45,17 +45,17 @@ namespace G_Mouse_Macro
                     {
                         // Index 0 lights the left half and 1 the right half, down to the split
                         // line, which is 76 px below the top.
-                        if (selectedIndex == 0) g.FillRectangle(active, body.X, body.Y, BodyWidth / 2f, split - tx);
-                        else if (selectedIndex == 1) g.FillRectangle(active, cx, body.Y, BodyWidth / 2f, split - tx);
+                        if (selectedIndex == 0) g.FillRectangle(active, body.X, body.Y, BodyWidth / 2f, split - topY);
+                        else if (selectedIndex == 1) g.FillRectangle(active, cx, body.Y, BodyWidth / 2f, split - topY);
                     }
                     g.Restore(state);
                     using (Pen outline = new Pen(Theme.Line, 1.6f)) g.DrawPath(outline, top);
                 }
 
                 using (Pen divider = new Pen(Color.FromArgb(150, 219, 234, 254), 1.4f) { StartCap = LineCap.Round, EndCap = LineCap.Round })
-                { g.DrawLine(divider, cx, tx + 2, cx, split); g.DrawLine(divider, body.X + 3, split, body.Right - 3, split); }
+                { g.DrawLine(divider, cx, topY + 2, cx, split); g.DrawLine(divider, body.X + 3, split, body.Right - 3, split); }
 
-                RectangleF wheel = new RectangleF(cx - 6, tx + 14, 12, 36);
+                RectangleF wheel = new RectangleF(cx - 6, topY + 14, 12, 36);
                 using (GraphicsPath wheelPath = Theme.RoundedPath(wheel, 6f))
                 using (SolidBrush wheelFill = new SolidBrush(Color.White))
                 {
@@ -69,8 +69,8 @@ namespace G_Mouse_Macro
                 }
 
                 float sideX = body.X - 4;
-                RectangleF leftSide = new RectangleF(sideX, tx + 94, 9, 26);
-                RectangleF rightSide = new RectangleF(sideX, tx + 128, 9, 26);
+                RectangleF leftSide = new RectangleF(sideX, topY + 94, 9, 26);
+                RectangleF rightSide = new RectangleF(sideX, topY + 128, 9, 26);
                 using (GraphicsPath leftPath = Theme.RoundedPath(leftSide, 3))
                 using (GraphicsPath rightPath = Theme.RoundedPath(rightSide, 3))
                 using (SolidBrush leftFill = new SolidBrush(selectedIndex == 3 ? Color.White : Theme.Line))
@@ -81,7 +81,7 @@ namespace G_Mouse_Macro
                 Rectangle[] chips = GetZoneRects();
                 // The order must match GetZoneRects and Labels. Entries 3 and 4 end at the middle
                 // of each side button: 94 + 26/2 = 107 and 128 + 26/2 = 141.
-                PointF[] targets = { new PointF(cx - 26, tx + 30), new PointF(cx + 26, tx + 30), new PointF(cx + 6, tx + 36), new PointF(sideX, tx + 107), new PointF(sideX, tx + 141) };
+                PointF[] targets = { new PointF(cx - 26, topY + 30), new PointF(cx + 26, topY + 30), new PointF(cx + 6, topY + 36), new PointF(sideX, topY + 107), new PointF(sideX, topY + 141) };
                 // Leads are drawn before the chips so the chips cover the line ends.
                 using (Pen lead = new Pen(Color.FromArgb(90, 96, 165, 250), 1.2f))
                     for (int i = 0; i < chips.Length; i++)
@@ -110,13 +110,13 @@ namespace G_Mouse_Macro
             /// </summary>
             private readonly System.Windows.Forms.Timer animationTimer = new System.Windows.Forms.Timer { Interval = 15 };
             private bool hovered;
-            private bool pressed;
+            private bool selected;
             private float hoverLevel;
             private float activeLevel;
             [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
             public string Label { get => labelText; set => labelText = value; }
             [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-            public bool Selected { get => pressed; set { if (pressed == value) return; pressed = value; if (!animationTimer.Enabled) animationTimer.Start(); } }
+            public bool Selected { get => selected; set { if (selected == value) return; selected = value; if (!animationTimer.Enabled) animationTimer.Start(); } }
             private string labelText = StringDecryptor.Get(92);
             public NavButton()
             {
@@ -157,7 +157,7 @@ namespace G_Mouse_Macro
                 Color iconColor = Mix(Theme.TextSec, Theme.TextPri, hoverLevel); Color textColor = Mix(iconColor, Theme.IonLight, activeLevel);
                 // Label is passed to DrawIcon, while the drawn caption comes from Text. The 20 px
                 // icon is centred vertically, so a 40 px row puts it at y 10.
-                DrawIcon(g, Label, new RectangleF(20, (Height - 20f) / 2, 20, 20), textColor, pressed);
+                DrawIcon(g, Label, new RectangleF(20, (Height - 20f) / 2, 20, 20), textColor, selected);
                 // The text runs from x 54 to 4 px before the right edge and is cut with an
                 // ellipsis if it is too long.
                 TextRenderer.DrawText(g, Theme.Loc(Text), Font, new Rectangle(54, 0, Width - 58, Height), Mix(iconColor, Color.White, activeLevel),

@@ -35,13 +35,13 @@ namespace G_Mouse_Macro
         private const string IDS_SAVED = "Save";
 
         private static readonly Color accentColor = Color.FromArgb(99, 102, 241);
-        private static readonly Color accentColor2 = Color.FromArgb(168, 85, 247);
+        private static readonly Color purpleAccent = Color.FromArgb(168, 85, 247);
         private static readonly Color successColor = Color.FromArgb(34, 197, 94);
         private static readonly Color blueAccent = Color.FromArgb(14, 165, 233);
 
         private MacroProfile settings;
         private readonly Dictionary<Control, string> translatedTexts = new Dictionary<Control, string>();
-        private List<string> presetNames;
+        private List<string> languageNames;
         private int currentPage;
         private bool startHidden;
         private TrayIconManager trayIcon;
@@ -59,15 +59,15 @@ namespace G_Mouse_Macro
         private FlatSlider verticalSlider, clickDelaySlider, intervalSlider, horizontalSlider, delaySlider, holdSlider;
         private TextBox verticalBox, clickDelayBox, intervalBox, horizontalBox, delayBox, holdBox;
 
-        private int activeProfileIndex => presetNames.IndexOf(settings.Language);
+        private int activeLanguageIndex => languageNames.IndexOf(settings.Language);
         private string hotkeyText => GetKeyName(settings.HotkeyCode);
 
         private static string LanguageFolder => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages");
 
         public MainForm()
         {
-            settings = LoadSettings2();
-            presetNames = Directory.GetFiles(LanguageFolder, "*.json").Select(Path.GetFileNameWithoutExtension).OrderBy(name => name).ToList();
+            settings = LoadSettings();
+            languageNames = Directory.GetFiles(LanguageFolder, "*.json").Select(Path.GetFileNameWithoutExtension).OrderBy(name => name).ToList();
             Theme.Strings = LoadLanguage(settings.Language);
             Text = settings.Caption;
             ClientSize = new Size(1240, 820);
@@ -103,7 +103,7 @@ namespace G_Mouse_Macro
         /// <summary>
         /// Reads the settings file; a missing or empty file gives the defaults.
         /// </summary>
-        internal static MacroProfile LoadSettings2()
+        internal static MacroProfile LoadSettings()
         {
             string json = File.Exists(MacroProfile.FilePath) ? File.ReadAllText(MacroProfile.FilePath) : "";
             return string.IsNullOrWhiteSpace(json) ? new MacroProfile() : JsonSerializer.Deserialize<MacroProfile>(json) ?? new MacroProfile();

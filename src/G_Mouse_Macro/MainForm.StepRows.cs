@@ -20,8 +20,8 @@ public partial class MainForm
         {
             Name = name,
             Size = new(width, Margin),
-            Font = Theme.J,
-            ForeColor = Theme.w,
+            Font = Theme.BodyFont,
+            ForeColor = Theme.TextColor,
             Parent = row
         };
         foreach (string s in items)
@@ -148,13 +148,13 @@ public partial class MainForm
         // close], click gets depth 1 (22 px) and close gets depth 0.
         if (handlers.Step.Label == StringDecryptor.Get(212) && depth > 0)
             depth--;
-        handlers.Row.g = depth * 22;
+        handlers.Row.Indent = depth * 22;
 
         FlatButton up = new()
         {
             Text = StringDecryptor.Get(277),
             Size = new(Margin, Margin),
-            Font = Theme.K,
+            Font = Theme.SubFont,
             BackColor = Color.FromArgb(16, 22, 36),
             ForeColor = Color.White,
             Name = StringDecryptor.Get(278),
@@ -164,7 +164,7 @@ public partial class MainForm
         {
             Text = StringDecryptor.Get(279),
             Size = new(Margin, Margin),
-            Font = Theme.K,
+            Font = Theme.SubFont,
             BackColor = Color.FromArgb(16, 22, 36),
             ForeColor = Color.White,
             Name = StringDecryptor.Get(280),
@@ -175,7 +175,7 @@ public partial class MainForm
         {
             Text = StringDecryptor.Get(281),
             Size = new(Margin, Margin),
-            Font = Theme.K,
+            Font = Theme.SubFont,
             BackColor = Color.FromArgb(16, 22, 36),
             ForeColor = Color.FromArgb(252, 165, 165),
             Name = StringDecryptor.Get(282),
@@ -226,7 +226,7 @@ public partial class MainForm
             BlockRow b = (BlockRow)c;
             // The width shrinks by the indent, so every row's right edge lines up whatever its
             // depth.
-            c.SetBounds(b.g, y, rowW - b.g, b.RowHeight);
+            c.SetBounds(b.Indent, y, rowW - b.Indent, b.RowHeight);
             y += b.RowHeight + 5;
             int cursor = c.Width - 12;
             // Right-to-left flow: each named control sits to the left of the
@@ -291,11 +291,11 @@ public partial class MainForm
         if (DarkMessageBox.Show(Translate(StringDecryptor.Get(283)), Translate(StringDecryptor.Get(284)),
                 MessageBoxButtons.YesNo) != DialogResult.Yes)
             return;
-        string pk = BuildSlotKey(currentCategory, GetCategoryIndex(currentCategory));
+        string key = BuildSlotKey(currentCategory, GetCategoryIndex(currentCategory));
         // The null-conditional removes tolerate collections that were never created.
-        settings.Profiles?.Remove(pk);
-        settings.NestedCounters?.Remove(pk);
-        settings.Sequences?.Remove(pk);
+        settings.Profiles?.Remove(key);
+        settings.NestedCounters?.Remove(key);
+        settings.Sequences?.Remove(key);
         // Only these two categories also keep a counter entry keyed by the chosen name. The repeat
         // limit falls back to settings.Step.
         if (currentCategory == MacroCategory.Variant1 || currentCategory == MacroCategory.Variant2)
@@ -327,8 +327,8 @@ public partial class MainForm
         statusLabel = new()
         {
             Bounds = new(Margin, 50, 600, DefaultSlotValue),
-            Font = Theme.K,
-            ForeColor = Theme.x,
+            Font = Theme.SubFont,
+            ForeColor = Theme.TextTertiary,
             BackColor = Color.Transparent,
             Parent = cardHandlers.Card
         };
@@ -338,17 +338,17 @@ public partial class MainForm
             Bounds = new(Margin, 88, 280, 340),
             Parent = cardHandlers.Card
         };
-        CreateLabel(cardHandlers.Card, StringDecryptor.Get(286), 346, 92, Theme.K, Theme.y);
-        CreateLabel(cardHandlers.Card, StringDecryptor.Get(287), 522, 92, Theme.K, Theme.y);
-        Panel ln = new()
+        CreateLabel(cardHandlers.Card, StringDecryptor.Get(286), 346, 92, Theme.SubFont, Theme.MutedText);
+        CreateLabel(cardHandlers.Card, StringDecryptor.Get(287), 522, 92, Theme.SubFont, Theme.MutedText);
+        Panel line = new()
         {
             Bounds = new(332, 114, 400, 1),
-            BackColor = Theme.q,
+            BackColor = Theme.Border,
             Parent = cardHandlers.Card
         };
-        AlignRightWithMargin(ln, Margin);
-        // nms, hints and dropdowns must each hold at least five entries, one per slot.
-        string[] nms =
+        AlignRightWithMargin(line, Margin);
+        // slotNames, hints and dropdowns must each hold at least five entries, one per slot.
+        string[] slotNames =
         [
             StringDecryptor.Get(288), StringDecryptor.Get(289), StringDecryptor.Get(290),
             StringDecryptor.Get(291), StringDecryptor.Get(292)
@@ -370,39 +370,39 @@ public partial class MainForm
             block.Host = new Panel
             {
                 Bounds = new(332, 124 + (slot * 52), 500, 48),
-                BackColor = Theme.p,
+                BackColor = Theme.CardAlt,
                 Parent = block.Pages.Card
             };
             AlignRightWithMargin(block.Host, Margin);
             panels.Add(block.Host);
-            Label n = new()
+            Label slotLabel = new()
             {
-                Text = nms[slot],
+                Text = slotNames[slot],
                 Bounds = new(14, 10, 28, 28),
-                BackColor = Theme.m,
-                ForeColor = Theme.s,
-                Font = Theme.I,
+                BackColor = Theme.Surface,
+                ForeColor = Theme.IonLight,
+                Font = Theme.LabelFont,
                 TextAlign = ContentAlignment.MiddleCenter,
                 Parent = block.Host
             };
-            Label h = new()
+            Label hintLabel = new()
             {
                 Bounds = new(54, 0, 126, 48),
-                ForeColor = Theme.w,
-                Font = Theme.J,
+                ForeColor = Theme.TextColor,
+                Font = Theme.BodyFont,
                 TextAlign = ContentAlignment.MiddleLeft,
                 BackColor = Color.Transparent,
                 Parent = block.Host
             };
-            BindTranslatedText(h, hints[slot]);
+            BindTranslatedText(hintLabel, hints[slot]);
             block.Picker = new Dropdown
             {
                 Bounds = new(190, 10, 200, 28),
-                Font = Theme.J,
+                Font = Theme.BodyFont,
                 Parent = block.Host
             };
-            block.Picker.BackColor = Theme.m;
-            block.Picker.ForeColor = Theme.w;
+            block.Picker.BackColor = Theme.Surface;
+            block.Picker.ForeColor = Theme.TextColor;
             block.Picker.Items.AddRange(BuildDropItems());
             // Selecting before subscribing keeps the initial selection from reaching
             // OnPickerChanged. BuildDropItems must return at least one item, or this assignment
@@ -413,8 +413,8 @@ public partial class MainForm
             RegisterLayoutAction(block.Host, block.ResizePicker);
             dropdowns[slot] = block.Picker;
             block.Host.Click += block.OnPickerFocused;
-            h.Click += block.OnPickerDropped;
-            n.Click += block.OnPickerTextChanged;
+            hintLabel.Click += block.OnPickerDropped;
+            slotLabel.Click += block.OnPickerTextChanged;
         }
         mouseDiagram.ZoneClicked += cardHandlers.ChangePage;
         Label note = CreateWrappedLabel(cardHandlers.Card, StringDecryptor.Get(298),

@@ -44,13 +44,6 @@ namespace G_Mouse_Macro
             public static readonly Color Success = Color.FromArgb(34, 197, 94);
             public static readonly Color Warning = Color.FromArgb(217, 119, 6);
             public static readonly Color Danger = Color.FromArgb(239, 68, 68);
-            public static readonly Color m = Color.FromArgb(30, 41, 59);
-            public static readonly Color p = Color.FromArgb(17, 24, 39);
-            public static readonly Color q = Color.FromArgb(41, 52, 73);
-            public static readonly Color s = Color.FromArgb(147, 197, 253);
-            public static readonly Color w = Color.FromArgb(226, 232, 240);
-            public static readonly Color x = Color.FromArgb(148, 163, 184);
-            public static readonly Color y = Color.FromArgb(100, 116, 139);
 
             public static readonly Font UiFont = new Font(AppFonts.PrimaryFont, 10f);
             public static readonly Font BodyFont = new Font(AppFonts.PrimaryFont, 9.5f);
@@ -60,11 +53,7 @@ namespace G_Mouse_Macro
             public static readonly Font HeaderFont = new Font(AppFonts.PrimaryFont, 11f, FontStyle.Bold);
             public static readonly Font BrandFont = new Font(AppFonts.PrimaryFont, 13f, FontStyle.Bold);
             public static readonly Font InputFont = new Font(AppFonts.PrimaryFont, 9.5f);
-            public static readonly Font I = new Font(AppFonts.PrimaryFont, 10f, FontStyle.Bold);
-            public static readonly Font J = new Font(AppFonts.PrimaryFont, 9.5f);
-            public static readonly Font K = new Font(AppFonts.PrimaryFont, 9f);
-            public static readonly Font MD = new Font(AppFonts.PrimaryFont, 10f);
-            public static readonly Font Sub = new Font(AppFonts.PrimaryFont, 9f);
+            public static readonly Font SubFont = new Font(AppFonts.PrimaryFont, 9f);
 
             /// <summary>
             /// The active language's strings. A key with no entry is shown as itself.

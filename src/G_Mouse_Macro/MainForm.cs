@@ -20,7 +20,7 @@ namespace G_Mouse_Macro
             txt.ForeColor = Theme.Text;
             txt.BorderStyle = BorderStyle.FixedSingle;
             txt.TextAlign = HorizontalAlignment.Center;
-            txt.Font = Theme.MD;
+            txt.Font = Theme.UiFont;
             txt.Parent = parent;
         }
 
@@ -92,7 +92,7 @@ namespace G_Mouse_Macro
             _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(207) => accentColor,
             _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(208) => successColor,
             _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(209) => blueAccent,
-            _ => accentColor2
+            _ => purpleAccent
         };
         private static void DrawIcon(Graphics g, string kind, int button, int action, string text, Rectangle r, bool enabled)
         {
@@ -103,7 +103,7 @@ namespace G_Mouse_Macro
             Color ink = Color.FromArgb((int)(255 * opacity), 38, 40, 62);
             using var fill = new SolidBrush(white);
             using var stroke = new Pen(ink, 1.4f) { LineJoin = LineJoin.Round };
-            using var strokeI = new Pen(white, 2.4f) { StartCap = LineCap.Round, EndCap = LineCap.Round, LineJoin = LineJoin.Round };
+            using var boldStroke = new Pen(white, 2.4f) { StartCap = LineCap.Round, EndCap = LineCap.Round, LineJoin = LineJoin.Round };
             float x = r.X, y = r.Y;
 
             switch (kind)
@@ -169,21 +169,21 @@ namespace G_Mouse_Macro
                     // 0.5·rr, cy − 0.866·hr). endX and endY put the arrowhead on the open end of
                     // the arc.
                     float cx = x + 16f, cy = y + 15.5f, rr = 9f, hr = 8.5f;
-                    g.DrawArc(strokeI, cx - rr, cy - hr, rr * 2f, hr * 2f, 20f, 280f);
+                    g.DrawArc(boldStroke, cx - rr, cy - hr, rr * 2f, hr * 2f, 20f, 280f);
                     float endX = cx + rr * 0.5f, endY = cy - hr * 0.866f;
                     var head = new[] { new PointF(endX + 5f, endY + 3f), new PointF(endX - 2.5f, endY + 4.5f), new PointF(endX + 2.5f, endY - 4.5f) };
                     g.FillPolygon(fill, head);
                     break;
 
                 case var _ when kind == GSafeObfuscate.Runtime.StringDecryptor.Get(209):
-                    g.DrawEllipse(strokeI, x + 8f, y + 7f, 16f, 16f);
-                    g.DrawLine(strokeI, x + 16f, y + 1f, x + 16f, y + 29f);
-                    g.DrawLine(strokeI, x + 2f, y + 15f, x + 30f, y + 15f);
+                    g.DrawEllipse(boldStroke, x + 8f, y + 7f, 16f, 16f);
+                    g.DrawLine(boldStroke, x + 16f, y + 1f, x + 16f, y + 29f);
+                    g.DrawLine(boldStroke, x + 2f, y + 15f, x + 30f, y + 15f);
                     break;
 
                 default:
-                    g.DrawLine(strokeI, x + 24f, y + 5f, x + 24f, y + 20f);
-                    g.DrawLine(strokeI, x + 24f, y + 20f, x + 9f, y + 20f);
+                    g.DrawLine(boldStroke, x + 24f, y + 5f, x + 24f, y + 20f);
+                    g.DrawLine(boldStroke, x + 24f, y + 20f, x + 9f, y + 20f);
                     var arrow = new[] { new PointF(x + 5f, y + 20f), new PointF(x + 12f, y + 14f), new PointF(x + 12f, y + 26f) };
                     g.FillPolygon(fill, arrow);
                     break;
@@ -194,17 +194,17 @@ namespace G_Mouse_Macro
         /// Action 0 draws a downward red triangle and action 1 an upward green one. Every other
         /// value falls through to a yellow dot.
         /// </summary>
-        private static void DrawStatusIcon(Graphics g, float x, float y, int action, float al)
+        private static void DrawStatusIcon(Graphics g, float x, float y, int action, float opacity)
         {
             if (action == 0)
-                using (var dot = new SolidBrush(Color.FromArgb(ScaleValue(255, al), 239, 68, 68)))
+                using (var dot = new SolidBrush(Color.FromArgb(ScaleValue(255, opacity), 239, 68, 68)))
                     g.FillPolygon(dot, new[] { new PointF(x, y), new PointF(x + 9f, y), new PointF(x + 4.5f, y + 8f) });
             else if (action == 1)
-                using (var dotU = new SolidBrush(Color.FromArgb(ScaleValue(255, al), 34, 197, 94)))
-                    g.FillPolygon(dotU, new[] { new PointF(x, y + 8f), new PointF(x + 9f, y + 8f), new PointF(x + 4.5f, y) });
+                using (var dot = new SolidBrush(Color.FromArgb(ScaleValue(255, opacity), 34, 197, 94)))
+                    g.FillPolygon(dot, new[] { new PointF(x, y + 8f), new PointF(x + 9f, y + 8f), new PointF(x + 4.5f, y) });
             else
-                using (var dotU = new SolidBrush(Color.FromArgb(ScaleValue(255, al), 250, 204, 21)))
-                    g.FillEllipse(dotU, x + 0.5f, y, 8f, 8f);
+                using (var dot = new SolidBrush(Color.FromArgb(ScaleValue(255, opacity), 250, 204, 21)))
+                    g.FillEllipse(dot, x + 0.5f, y, 8f, 8f);
         }
 
         private void BuildPage(Control page)
@@ -223,12 +223,12 @@ namespace G_Mouse_Macro
             actionDropdown.SelectionChanged += handlers.OnCategoryIndexChanged;
 
             CreateHeaderLabel(bodyPanel, IDS_CONFIG_TITLE);
-            handlers.Hint = CreateLabel(bodyPanel, LBL_REPEAT, 0, 21, Theme.Sub, Theme.Label);
+            handlers.Hint = CreateLabel(bodyPanel, LBL_REPEAT, 0, 21, Theme.SubFont, Theme.Label);
 
             enableToggle = new ToggleSwitch { Location = new Point(0, 16), Parent = bodyPanel };
             enableToggle.CheckedChanged += handlers.OnFilterRefresh;
 
-            System.Windows.Forms.Label extraLabel = CreateWrappedLabel(bodyPanel, LBL_EXTRA, Margin, 46, 600, DefaultSlotValue, Theme.Sub, Theme.SubSoft);
+            System.Windows.Forms.Label extraLabel = CreateWrappedLabel(bodyPanel, LBL_EXTRA, Margin, 46, 600, DefaultSlotValue, Theme.SubFont, Theme.SubSoft);
             AlignRightWithMargin(extraLabel, Margin);
             blockPanel = new Panel { Location = new Point(Margin, 74), BackColor = Theme.CardAlt, AutoScroll = true, Parent = bodyPanel };
             blockPanel.HandleCreated += handlers.ApplyExplorerTheme;
@@ -237,8 +237,8 @@ namespace G_Mouse_Macro
             handlers.AddFooterButton(IDS_TYPE_CLICK, successColor, handlers.AddWaitStep);
             handlers.AddFooterButton(IDS_TYPE_KEYS, accentColor, handlers.AddClickStep);
             handlers.AddFooterButton(IDS_TYPE_DELAY, blueAccent, handlers.AddMoveStep);
-            handlers.AddFooterButton(IDS_TYPE_RUN, accentColor2, handlers.AddPauseStep);
-            handlers.AddFooterButton(IDS_TYPE_SERVER, accentColor2, handlers.AddRepeatBlock);
+            handlers.AddFooterButton(IDS_TYPE_RUN, purpleAccent, handlers.AddPauseStep);
+            handlers.AddFooterButton(IDS_TYPE_SERVER, purpleAccent, handlers.AddRepeatBlock);
 
             handlers.DiscardButton = CreateAccentButton(bodyPanel, IDS_SAVE_BTN, 0, 0, 160, 38);
             handlers.DiscardButton.Click += handlers.OnSaveClicked;

@@ -49,7 +49,7 @@ namespace G_Mouse_Macro
                         ev.Set();
                 }
                 catch { }
-                MainForm.LoadSettings2();
+                MainForm.LoadSettings();
                 if (mutex != null) mutex.Dispose();
                 return;
             }

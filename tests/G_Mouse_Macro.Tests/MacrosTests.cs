@@ -16,7 +16,7 @@ namespace G_Mouse_Macro.Tests
 
         private static string Toast(MainForm f) => Ui.Get<Label>(f, "osdOverlay").Text;
 
-        private static MacroProfile Saved() => MainForm.LoadSettings2();
+        private static MacroProfile Saved() => MainForm.LoadSettings();
 
         private static void Create(MainForm f, int category, string name)
         {
@@ -27,7 +27,7 @@ namespace G_Mouse_Macro.Tests
 
         private static void Filter(MainForm f, int index)
         {
-            Ui.Get<Dropdown>(f, "categoryDropdown2").SelectedIndex = index;
+            Ui.Get<Dropdown>(f, "filterDropdown").SelectedIndex = index;
             Application.DoEvents();
         }
 
@@ -81,7 +81,7 @@ namespace G_Mouse_Macro.Tests
         public void FilterListsAllThenEachCategoryAndHoldsThroughARefresh()
         {
             MainForm f = Ui.Open(Json);
-            var items = Ui.Get<Dropdown>(f, "categoryDropdown2").Items.Cast<string>().ToArray();
+            var items = Ui.Get<Dropdown>(f, "filterDropdown").Items.Cast<string>().ToArray();
             Assert.Equal(new[] { "All", "Mouse Action", "Keyboard Trigger", "Service Trigger", "Dual Mode", "Dual Position", "Extended" }, items);
             Filter(f, 1);
             Assert.Equal(new[] { "Alpha" }, Names(f));

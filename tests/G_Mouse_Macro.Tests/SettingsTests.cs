@@ -23,7 +23,7 @@ namespace G_Mouse_Macro.Tests
 
         private static Label Osd(MainForm form) => Ui.Get<Label>(form, "osdOverlay");
 
-        private static MacroProfile Saved => MainForm.LoadSettings2();
+        private static MacroProfile Saved => MainForm.LoadSettings();
 
         // Only root may raise the process priority on Linux.
         private static bool Root => Environment.UserName == "root";
