@@ -36,8 +36,8 @@ namespace G_Mouse_Macro
         public string Kind = "";
         public string Title = "";
         public bool IsInteractive = true;
-        public int OptionA;
-        public int OptionB;
+        public int ButtonIndex;
+        public int ActionIndex;
         public string Hint = "";
         public int Slot = -1;
         public int Min;

@@ -203,11 +203,11 @@ namespace G_Mouse_Macro
             label.AutoSize = false; label.TextAlign = System.Drawing.ContentAlignment.MiddleLeft; label.Height = 30; label.Tag = GSafeObfuscate.Runtime.StringDecryptor.Get(252); label.Parent = this.blockPanel;
         }
 
-        BlockRow CreateBlockRow(string kind, int primaryIndex, int secondaryIndex, string infoText, string title, bool enabled = true, int h = 42)
+        BlockRow CreateBlockRow(string kind, int buttonIndex, int actionIndex, string infoText, string title, bool enabled = true, int h = 42)
         {
             // Rows of kind pause override the kind colour with purpleAccent faded to 0.22. The
             // title label is named Get(253) so LayoutRows can find it by name.
-            var row = new BlockRow { Accent = MainForm.GetKindColor(kind), Kind = kind, TextColorIndex = primaryIndex, BackColorIndex = secondaryIndex, KeyLabel = infoText, BackColor = MainForm.Theme.CardBack, RowHeight = h, Height = h, Enabled = enabled, Parent = this.blockPanel }; if (kind == "pause") row.Accent = MainForm.Theme.Fade(MainForm.purpleAccent, 0.22f); var label = new System.Windows.Forms.Label(); label.Text = title; label.Font = MainForm.Theme.TitleFont; label.ForeColor = System.Drawing.Color.White; label.BackColor = System.Drawing.Color.Transparent; label.AutoSize = false; label.AutoEllipsis = true; label.TextAlign = System.Drawing.ContentAlignment.MiddleLeft; label.Name = GSafeObfuscate.Runtime.StringDecryptor.Get(253); label.Parent = row; label.Height = h; return row;
+            var row = new BlockRow { Accent = MainForm.GetKindColor(kind), Kind = kind, ButtonIndex = buttonIndex, ActionIndex = actionIndex, KeyLabel = infoText, BackColor = MainForm.Theme.CardBack, RowHeight = h, Height = h, Enabled = enabled, Parent = this.blockPanel }; if (kind == "pause") row.Accent = MainForm.Theme.Fade(MainForm.purpleAccent, 0.22f); var label = new System.Windows.Forms.Label(); label.Text = title; label.Font = MainForm.Theme.TitleFont; label.ForeColor = System.Drawing.Color.White; label.BackColor = System.Drawing.Color.Transparent; label.AutoSize = false; label.AutoEllipsis = true; label.TextAlign = System.Drawing.ContentAlignment.MiddleLeft; label.Name = GSafeObfuscate.Runtime.StringDecryptor.Get(253); label.Parent = row; label.Height = h; return row;
         }
 
         static System.Windows.Forms.Label CreateCaptionLabel(System.Windows.Forms.Control row, string name, string text, int w) { return new System.Windows.Forms.Label { Text = text, Font = MainForm.Theme.SmallFont, ForeColor = System.Drawing.Color.White, BackColor = System.Drawing.Color.Transparent, AutoSize = false, Size = new System.Drawing.Size(w, 22), TextAlign = System.Drawing.ContentAlignment.MiddleRight, Name = name, Parent = row }; }
@@ -228,7 +228,7 @@ namespace G_Mouse_Macro
         {
             var binder = new BlockRowBinder { Block = b };
             // Block rows are disabled while isRunning is set.
-            var row = this.CreateBlockRow(binder.Block.Kind, binder.Block.OptionA, binder.Block.OptionB, binder.Block.Hint, binder.Block.Title, !this.isRunning, MainForm.RowHeight);
+            var row = this.CreateBlockRow(binder.Block.Kind, binder.Block.ButtonIndex, binder.Block.ActionIndex, binder.Block.Hint, binder.Block.Title, !this.isRunning, MainForm.RowHeight);
             // Blocks without input get only the title row, with no caption or number box.
             if (!binder.Block.IsInteractive) return;
             CreateCaptionLabel(row, GSafeObfuscate.Runtime.StringDecryptor.Get(254), binder.Block.Unit, 26);

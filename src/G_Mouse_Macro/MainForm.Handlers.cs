@@ -290,7 +290,7 @@ button
     }
 
     internal void 
-AddWaitStep
+AddKeyStep
 ()
     {
       
@@ -395,7 +395,7 @@ true
     }
 
     internal void 
-OnSaveClicked
+OnDiscardClicked
 (
 object
  s, 
@@ -406,7 +406,7 @@ EventArgs
     }
 
     internal void 
-OnLoadClicked
+OnConfirmClicked
 (
 object
  s, 
@@ -668,13 +668,13 @@ string
 string
  title, 
 int
- ia = 
+ buttonIndex = 
 0, 
 int
- ib = 
+ actionIndex = 
 0, 
 string
- txt = "")
+ hint = "")
     {
       this.Blocks.Add(new MgrBlock()
       {
@@ -683,9 +683,9 @@ string
         IsInteractive = 
 false
 , 
-        OptionA = ia, 
-        OptionB = ib, 
-        Hint = txt
+        ButtonIndex = buttonIndex, 
+        ActionIndex = actionIndex, 
+        Hint = hint
       }
       );
     }
@@ -704,13 +704,13 @@ int
 int
  max, 
 int
- ia = 
+ buttonIndex = 
 0, 
 int
- ib = 
+ actionIndex = 
 0, 
 string
- txt = "", 
+ hint = "", 
 string
  unit = 
 "ms")
@@ -724,9 +724,9 @@ string
         Max = max, 
         Unit = unit, 
         Value = this.Main.GetSlotValue(slot), 
-        OptionA = ia, 
-        OptionB = ib,
-         Hint = txt
+        ButtonIndex = buttonIndex, 
+        ActionIndex = actionIndex,
+         Hint = hint
       }
       );
     }
@@ -745,13 +745,13 @@ int
 int
  max, 
 int
- ia = 
+ buttonIndex = 
 0, 
 int
- ib = 
+ actionIndex = 
 0, 
 string
- txt = "", 
+ hint = "", 
 string
  unit = 
 "ms")
@@ -765,9 +765,9 @@ string
         Min = min, 
         Max = max, 
         Unit = unit, 
-        OptionA = ia, 
-        OptionB = ib, 
-        Hint = txt
+        ButtonIndex = buttonIndex, 
+        ActionIndex = actionIndex, 
+        Hint = hint
       }
       );
     }
@@ -1163,29 +1163,29 @@ this.OnSelected.Invoke(this.Picker.SelectedIndex);
     public MainForm Main;
 
     internal void 
-SetRowTextColor
+SetClickButton
 (
 int
  i)
     {
       this.Step.Duration = i;
-      this.Row.TextColorIndex = i;
+      this.Row.ButtonIndex = i;
       this.Row.Invalidate();
     }
 
     internal void 
-SetRowBackColor
+SetClickAction
 (
 int
  i)
     {
       this.Step.Repeats = i;
-      this.Row.BackColorIndex = i;
+      this.Row.ActionIndex = i;
       this.Row.Invalidate();
     }
 
     internal void 
-SetStepHold
+SetClickTime
 (
 int
  v)
@@ -1196,7 +1196,7 @@ int
     internal 
 bool
  
-MatchesRowKind
+MatchesStepKey
 (
 System.
 ValueTuple
@@ -1210,7 +1210,7 @@ this.Step
     }
 
     internal void 
-SetRowKind
+SetKey
 (
 int
  i)
@@ -1229,18 +1229,18 @@ keyBindings
     }
 
     internal void 
-SetRowBorderColor
+SetKeyAction
 (
 int
  i)
     {
       this.Step.Repeats = i;
-      this.Row.BackColorIndex = i;
+      this.Row.ActionIndex = i;
       this.Row.Invalidate();
     }
 
     internal void 
-SetRowOffset
+SetKeyTime
 (
 int
  v)
@@ -1249,7 +1249,7 @@ int
     }
 
     internal void 
-SetStepKind
+SetMoveX
 (
 int
  v)
@@ -1258,7 +1258,7 @@ int
     }
 
     internal void 
-SetStepDelay
+SetMoveY
 (
 int
  v)
@@ -1267,7 +1267,7 @@ int
     }
 
     internal void 
-SetStepOffset
+SetMoveTime
 (
 int
  v)
@@ -1276,7 +1276,7 @@ int
     }
 
     internal void 
-SetStepCode
+SetRepeatCount
 (
 int
  v)
@@ -1285,7 +1285,7 @@ int
     }
 
     internal void 
-SetStepRepeat
+SetPauseTime
 (
 int
  v)
@@ -1593,7 +1593,7 @@ width
     }
 
     internal void 
-SetOptionEnabled
+SetHighPriority
 (
 bool
  v)
@@ -1608,7 +1608,7 @@ bool
     }
 
     internal void 
-SetOptionActive
+SetSound
 (
 bool
  v)
@@ -1626,7 +1626,7 @@ DisablePowerThrottling();
     }
 
     internal void 
-SetOptionAlways
+SetAlwaysOnTop
 (
 bool
  v)
@@ -1699,9 +1699,9 @@ EventArgs
 
     public MainForm Main;
 
-    public FlatButton EditorConfirmButton;
+    public FlatButton LoadButton;
 
-    public FlatButton EditorDiscardButton;
+    public FlatButton CopyButton;
 
     internal void 
 LayoutEditor
@@ -1813,7 +1813,7 @@ Category
     }
 
     internal void 
-EditEntry
+ToggleEntry
 (
 MacroEntry
  m)
@@ -1824,7 +1824,7 @@ m
     }
 
     internal void 
-AddEntry
+ActivateEntry
 (
 MacroEntry
  m)
@@ -1896,7 +1896,7 @@ false
     }
 
     internal void 
-OnOpenClicked
+OnCategoryPicked
 (
 object
  s, 
@@ -1922,7 +1922,7 @@ this.Main.FillMacroDropdown();
     }
 
     internal void 
-OnRunClicked
+OnSaveClicked
 (
 object
  s, 
@@ -1951,7 +1951,7 @@ System.Windows.Forms.Keys.Return
     }
 
     internal void 
-OnRemoveClicked
+OnCreateClicked
 (
 object
  s, 
@@ -1967,14 +1967,14 @@ LayoutButtons
     {
       int
        width = (this.RightCard.ClientSize.Width - 48 - 10) / 2;
-      this.EditorConfirmButton.SetBounds(
+      this.LoadButton.SetBounds(
 Margin
 , 
 392
 , 
 width
 , 40);
-      this.EditorDiscardButton.SetBounds(
+      this.CopyButton.SetBounds(
 Margin
  + 
 width
@@ -1986,7 +1986,7 @@ width
     }
 
     internal void 
-OnMoveUpClicked
+OnLoadClicked
 (
 object
  s, 
@@ -1997,7 +1997,7 @@ System.EventArgs
     }
 
     internal void 
-OnMoveDownClicked
+OnCopyClicked
 (
 object
  s, 

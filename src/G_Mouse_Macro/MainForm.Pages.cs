@@ -23,11 +23,11 @@ namespace G_Mouse_Macro
 
             var handlers = new MemoryTrimHandlers { Main = this };
             priorityToggle = CreateToggleRow(card, 64, "Macro Running", "Toggle macro execution on or off",
-                settings.IsLoaded, handlers.SetOptionEnabled);
+                settings.IsLoaded, handlers.SetHighPriority);
             soundToggle = CreateToggleRow(card, 134, "Sound", "Play a tone when the macro starts and stops",
-                settings.IsRunning, handlers.SetOptionActive);
+                settings.IsRunning, handlers.SetSound);
             repeatToggle = CreateToggleRow(card, 204, "Always on Top", "Keep this window above others",
-                settings.IsRecording, handlers.SetOptionAlways);
+                settings.IsRecording, handlers.SetAlwaysOnTop);
 
             CreateHeaderLabel(footCard, "Quick actions");
 

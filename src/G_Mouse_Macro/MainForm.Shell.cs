@@ -26,13 +26,13 @@ namespace G_Mouse_Macro
         private const string IDS_CONFIG_TITLE = "Configuration";
         private const string LBL_REPEAT = "Sequence";
         private const string LBL_EXTRA = "Set the values and steps of the chosen macro, then save.";
-        private const string IDS_TYPE_CLICK = "+ Keys";
-        private const string IDS_TYPE_KEYS = "+ Click";
-        private const string IDS_TYPE_DELAY = "+ Move";
-        private const string IDS_TYPE_RUN = "+ Pause";
-        private const string IDS_TYPE_SERVER = "+ Repeat";
-        private const string IDS_SAVE_BTN = "Reset";
-        private const string IDS_SAVED = "Save";
+        private const string IDS_TYPE_KEY = "+ Keys";
+        private const string IDS_TYPE_CLICK = "+ Click";
+        private const string IDS_TYPE_MOVE = "+ Move";
+        private const string IDS_TYPE_PAUSE = "+ Pause";
+        private const string IDS_TYPE_REPEAT = "+ Repeat";
+        private const string IDS_RESET_BTN = "Reset";
+        private const string IDS_SAVE_BTN = "Save";
 
         private static readonly Color accentColor = Color.FromArgb(99, 102, 241);
         private static readonly Color purpleAccent = Color.FromArgb(168, 85, 247);

@@ -69,12 +69,12 @@ public partial class MainForm
                 Translate(StringDecryptor.Get(260)), Translate(StringDecryptor.Get(261)),
                 Translate(StringDecryptor.Get(262)), Translate(StringDecryptor.Get(263)),
                 Translate(StringDecryptor.Get(264))
-            ], handlers.Step.Duration, HighPriority, handlers.SetRowTextColor);
+            ], handlers.Step.Duration, HighPriority, handlers.SetClickButton);
             CreateDropdown(handlers.Row, StringDecryptor.Get(265), holdModes,
-                handlers.Step.Repeats, 92, handlers.SetRowBackColor);
+                handlers.Step.Repeats, 92, handlers.SetClickAction);
             _ = new ClockIcon { Name = StringDecryptor.Get(266), Parent = handlers.Row };
             CreateNumericBox(handlers.Row, StringDecryptor.Get(255), handlers.Step.Button,
-                0, 5000, handlers.SetStepHold, false, 56);
+                0, 5000, handlers.SetClickTime, false, 56);
             CreateCaptionLabel(handlers.Row, StringDecryptor.Get(254), StringDecryptor.Get(227), 26);
         }
         else if (kind == StringDecryptor.Get(208))
@@ -86,13 +86,13 @@ public partial class MainForm
             // entry.
             CreateDropdown(handlers.Row, StringDecryptor.Get(259),
                 keyBindings.Select(binding => binding.Item1),
-                Math.Max(0, keyBindings.FindIndex(handlers.MatchesRowKind)), 84,
-                handlers.SetRowKind);
+                Math.Max(0, keyBindings.FindIndex(handlers.MatchesStepKey)), 84,
+                handlers.SetKey);
             CreateDropdown(handlers.Row, StringDecryptor.Get(265), holdModes,
-                handlers.Step.Repeats, 92, handlers.SetRowBorderColor);
+                handlers.Step.Repeats, 92, handlers.SetKeyAction);
             _ = new ClockIcon { Name = StringDecryptor.Get(266), Parent = handlers.Row };
             CreateNumericBox(handlers.Row, StringDecryptor.Get(255), handlers.Step.Button,
-                0, 5000, handlers.SetRowOffset, false, 56);
+                0, 5000, handlers.SetKeyTime, false, 56);
             CreateCaptionLabel(handlers.Row, StringDecryptor.Get(254), StringDecryptor.Get(227), 26);
         }
         else if (kind == StringDecryptor.Get(209))
@@ -101,13 +101,13 @@ public partial class MainForm
                 Translate(StringDecryptor.Get(268)), true, RowHeight);
             CreateCaptionLabel(handlers.Row, StringDecryptor.Get(259), StringDecryptor.Get(269), 14);
             CreateNumericBox(handlers.Row, StringDecryptor.Get(265), handlers.Step.Duration,
-                -3000, 3000, handlers.SetStepKind, true, 56);
+                -3000, 3000, handlers.SetMoveX, true, 56);
             CreateCaptionLabel(handlers.Row, StringDecryptor.Get(270), StringDecryptor.Get(271), 14);
             CreateNumericBox(handlers.Row, StringDecryptor.Get(272), handlers.Step.Repeats,
-                -3000, 3000, handlers.SetStepDelay, true, 56);
+                -3000, 3000, handlers.SetMoveY, true, 56);
             _ = new ClockIcon { Name = StringDecryptor.Get(266), Parent = handlers.Row };
             CreateNumericBox(handlers.Row, StringDecryptor.Get(255), handlers.Step.Button,
-                0, 5000, handlers.SetStepOffset, false, 56);
+                0, 5000, handlers.SetMoveTime, false, 56);
             CreateCaptionLabel(handlers.Row, StringDecryptor.Get(254), StringDecryptor.Get(227), 26);
         }
         else if (kind == StringDecryptor.Get(211))
@@ -115,7 +115,7 @@ public partial class MainForm
             handlers.Row = CreateBlockRow(StringDecryptor.Get(211), 0, 0, StringDecryptor.Get(92),
                 Translate(StringDecryptor.Get(273)), true, RowHeight);
             CreateNumericBox(handlers.Row, StringDecryptor.Get(255), handlers.Step.Duration,
-                1, 999, handlers.SetStepCode, false, 50);
+                1, 999, handlers.SetRepeatCount, false, 50);
             CreateCaptionLabel(handlers.Row, StringDecryptor.Get(254),
                 Translate(StringDecryptor.Get(274)), 36);
         }
@@ -129,7 +129,7 @@ public partial class MainForm
             handlers.Row = CreateBlockRow(StringDecryptor.Get(210), 0, 0, StringDecryptor.Get(92),
                 Translate(StringDecryptor.Get(276)), true, RowHeight);
             CreateNumericBox(handlers.Row, StringDecryptor.Get(255), handlers.Step.Duration,
-                0, 60000, handlers.SetStepRepeat, false, 56);
+                0, 60000, handlers.SetPauseTime, false, 56);
             CreateCaptionLabel(handlers.Row, StringDecryptor.Get(254), StringDecryptor.Get(227), 26);
         }
 

@@ -234,16 +234,16 @@ namespace G_Mouse_Macro
             blockPanel.HandleCreated += handlers.ApplyExplorerTheme;
 
             handlers.FooterButtons = new List<FlatButton>();
-            handlers.AddFooterButton(IDS_TYPE_CLICK, successColor, handlers.AddWaitStep);
-            handlers.AddFooterButton(IDS_TYPE_KEYS, accentColor, handlers.AddClickStep);
-            handlers.AddFooterButton(IDS_TYPE_DELAY, blueAccent, handlers.AddMoveStep);
-            handlers.AddFooterButton(IDS_TYPE_RUN, purpleAccent, handlers.AddPauseStep);
-            handlers.AddFooterButton(IDS_TYPE_SERVER, purpleAccent, handlers.AddRepeatBlock);
+            handlers.AddFooterButton(IDS_TYPE_KEY, successColor, handlers.AddKeyStep);
+            handlers.AddFooterButton(IDS_TYPE_CLICK, accentColor, handlers.AddClickStep);
+            handlers.AddFooterButton(IDS_TYPE_MOVE, blueAccent, handlers.AddMoveStep);
+            handlers.AddFooterButton(IDS_TYPE_PAUSE, purpleAccent, handlers.AddPauseStep);
+            handlers.AddFooterButton(IDS_TYPE_REPEAT, purpleAccent, handlers.AddRepeatBlock);
 
-            handlers.DiscardButton = CreateAccentButton(bodyPanel, IDS_SAVE_BTN, 0, 0, 160, 38);
-            handlers.DiscardButton.Click += handlers.OnSaveClicked;
-            handlers.ConfirmButton = CreateFlatButton(bodyPanel, IDS_SAVED, 0, 0, 140, 38, Theme.Muted, null);
-            handlers.ConfirmButton.Click += handlers.OnLoadClicked;
+            handlers.DiscardButton = CreateAccentButton(bodyPanel, IDS_RESET_BTN, 0, 0, 160, 38);
+            handlers.DiscardButton.Click += handlers.OnDiscardClicked;
+            handlers.ConfirmButton = CreateFlatButton(bodyPanel, IDS_SAVE_BTN, 0, 0, 140, 38, Theme.Muted, null);
+            handlers.ConfirmButton.Click += handlers.OnConfirmClicked;
 
             RegisterLayoutAction(bodyPanel, handlers.LayoutFooter);
         }
