@@ -15,10 +15,10 @@ namespace G_Mouse_Macro
             switch (this.currentCategory)
             {
                 case MacroCategory.Variant0:
-                    // Branch order matters here. The recoil checks win over the melee check, which
-                    // wins over the no-weapon check. Each branch binds the Prank slider to a
+                    // Branch order matters here. The move checks win over the key-step check, which
+                    // wins over the no-steps check. Each branch binds the Prank slider to a
                     // different builder setter.
-                    if (this.HasRecoilControl() || this.HasSpecialRecoil())
+                    if (this.HasDownMove() || this.HasSideMove())
                     {
                         builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Click"), 0, 0, "");
                         builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
@@ -26,7 +26,7 @@ namespace G_Mouse_Macro
                         builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
                         builder.AddDelayRow(0);
                     }
-                    else if (this.HasMeleeRecoil())
+                    else if (this.HasKeySteps())
                     {
                         builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Click"), 0, 0, "");
                         builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
@@ -35,7 +35,7 @@ namespace G_Mouse_Macro
                         builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, new System.Action<int>(builder.SetHoldTime), 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
                         builder.AddSettingSlider("arrowUp", this.Translate("Simple_Type_2_Tile_Skip_Title"), 9, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
                     }
-                    else if (this.HasNoWeapon())
+                    else if (this.HasNoSteps())
                     {
                         builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Position"), 0, 0, "");
                         builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, new System.Action<int>(builder.SetReleaseTime), 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
@@ -153,7 +153,7 @@ namespace G_Mouse_Macro
                 // Action entries are the enabled ones plus the selected one, even if disabled.
                 // Items are rebuilt when the category switches or that set changes. Newlines are
                 // flattened so each name fits on one dropdown line.
-                var names = this.GetWeaponNames(this.currentCategory); var selected = this.GetCategoryIndex(this.currentCategory); var indexes = new System.Collections.Generic.List<int>(); for (int index = 0; index < names.Length; index++) if (this.IsEntryEnabled(this.currentCategory, index) || index == selected) indexes.Add(index); if (this.lastCategory != this.currentCategory || !this.macroIndexes.SequenceEqual(indexes)) { this.lastCategory = this.currentCategory; this.macroIndexes.Clear(); this.macroIndexes.AddRange(indexes); this.actionDropdown.Items.Clear(); foreach (var index in indexes) this.actionDropdown.Items.Add(names[index].Replace("\n", " "));
+                var names = this.GetEntryNames(this.currentCategory); var selected = this.GetCategoryIndex(this.currentCategory); var indexes = new System.Collections.Generic.List<int>(); for (int index = 0; index < names.Length; index++) if (this.IsEntryEnabled(this.currentCategory, index) || index == selected) indexes.Add(index); if (this.lastCategory != this.currentCategory || !this.macroIndexes.SequenceEqual(indexes)) { this.lastCategory = this.currentCategory; this.macroIndexes.Clear(); this.macroIndexes.AddRange(indexes); this.actionDropdown.Items.Clear(); foreach (var index in indexes) this.actionDropdown.Items.Add(names[index].Replace("\n", " "));
                 }
                 // If selected is not among the listed indexes, IndexOf gives -1 and the action
                 // dropdown ends up with no selection.

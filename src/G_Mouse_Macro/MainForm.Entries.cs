@@ -26,8 +26,8 @@ namespace G_Mouse_Macro
         private List<MacroStep> macroSteps = new List<MacroStep>();
         private List<MacroStep> actions = new List<MacroStep>();
         private readonly int[] slotOverrides = new int[11];
-        private string[] awpNames = new string[0];
-        private int awpChoice;
+        private string[] currentEntryNames = new string[0];
+        private int currentEntryIndex;
         private bool isRunning, interruptRequested, isInitializing;
         private bool suppressChange, suppressListEvents, suppressToggleEvents, suppressBindingEvents;
         private int burstMode, RepeatLimit, StepCount, Sensitivity, DelayMs, ScrollAmount;
@@ -37,10 +37,10 @@ namespace G_Mouse_Macro
         private ToggleSwitch enableToggle;
 
         // Macros page
-        private Dropdown filterDropdown, intervalDropdown;
+        private Dropdown filterDropdown, createCategoryDropdown;
         private MacroListBox macroList;
         private Label infoLabel;
-        private TextBox hotkeyBox;
+        private TextBox nameBox;
         private ContextMenuStrip entryMenu;
 
         // Hotkeys page
@@ -99,7 +99,7 @@ namespace G_Mouse_Macro
         /// <summary>
         /// The names of the category's entries; an entry's index is its Id.
         /// </summary>
-        private string[] GetWeaponNames(MacroCategory category)
+        private string[] GetEntryNames(MacroCategory category)
         {
             var names = new List<string>();
             while (settings.Labels.TryGetValue(BuildSlotKey(category, names.Count), out string name))
@@ -109,7 +109,7 @@ namespace G_Mouse_Macro
 
         private List<MacroEntry> GetEntries()
         {
-            return allCategories.SelectMany(category => GetWeaponNames(category).Select((name, index) => new MacroEntry
+            return allCategories.SelectMany(category => GetEntryNames(category).Select((name, index) => new MacroEntry
             {
                 Category = category,
                 Id = index,
@@ -128,7 +128,7 @@ namespace G_Mouse_Macro
         /// </summary>
         private int FindEnabledIndex(MacroCategory category)
         {
-            int count = GetWeaponNames(category).Length;
+            int count = GetEntryNames(category).Length;
             for (int index = 0; index < count; index++)
                 if (IsEntryEnabled(category, index))
                     return index;
@@ -144,7 +144,7 @@ namespace G_Mouse_Macro
             name = name.Trim();
             if (name.Length > 40)
                 name = name.Substring(0, 40);
-            string[] names = GetWeaponNames(category);
+            string[] names = GetEntryNames(category);
             if (name.Length == 0 || names.Contains(name))
                 return false;
             string key = BuildSlotKey(category, names.Length);
@@ -163,7 +163,7 @@ namespace G_Mouse_Macro
         /// <summary>
         /// Makes the entry the Editor's current one, loads its saved values and shows them.
         /// </summary>
-        private void SelectWeapon(MacroCategory category, int index)
+        private void SelectEntry(MacroCategory category, int index)
         {
             categoryIndexes[(int)currentCategory] = settings.Variant;
             currentCategory = category;
@@ -197,21 +197,21 @@ namespace G_Mouse_Macro
 
         // The mouse-action blocks depend on the saved steps: moves down or sideways, key steps,
         // or no steps at all.
-        private bool HasRecoilControl() => actions.Exists(step => step.Label == StringDecryptor.Get(209) && step.Repeats > 0);
+        private bool HasDownMove() => actions.Exists(step => step.Label == StringDecryptor.Get(209) && step.Repeats > 0);
 
-        private bool HasSpecialRecoil() => actions.Exists(step => step.Label == StringDecryptor.Get(209) && step.Duration != 0);
+        private bool HasSideMove() => actions.Exists(step => step.Label == StringDecryptor.Get(209) && step.Duration != 0);
 
-        private bool HasMeleeRecoil() => actions.Exists(step => step.Label == StringDecryptor.Get(208));
+        private bool HasKeySteps() => actions.Exists(step => step.Label == StringDecryptor.Get(208));
 
-        private bool HasNoWeapon() => actions.Count == 0;
+        private bool HasNoSteps() => actions.Count == 0;
 
         /// <summary>
         /// The key under which the two trigger categories keep their repeat limit: the entry's
         /// name. Null for the other categories.
         /// </summary>
         private string? CounterName =>
-            (currentCategory == MacroCategory.Variant1 || currentCategory == MacroCategory.Variant2) && awpChoice < awpNames.Length
-                ? awpNames[awpChoice] : null;
+            (currentCategory == MacroCategory.Variant1 || currentCategory == MacroCategory.Variant2) && currentEntryIndex < currentEntryNames.Length
+                ? currentEntryNames[currentEntryIndex] : null;
 
         /// <summary>
         /// Loads the current entry's saved timing, slot overrides and steps; what is not saved
@@ -219,9 +219,9 @@ namespace G_Mouse_Macro
         /// </summary>
         private void UpdateMacroTiming()
         {
-            awpNames = GetWeaponNames(currentCategory);
-            awpChoice = GetCategoryIndex(currentCategory);
-            string key = BuildSlotKey(currentCategory, awpChoice);
+            currentEntryNames = GetEntryNames(currentCategory);
+            currentEntryIndex = GetCategoryIndex(currentCategory);
+            string key = BuildSlotKey(currentCategory, currentEntryIndex);
             ClickPattern pattern = settings.Profiles.TryGetValue(key, out ClickPattern saved) ? saved : new ClickPattern();
             Sensitivity = pattern.Jitter;
             DelayMs = pattern.MaxDelay;
@@ -275,7 +275,7 @@ namespace G_Mouse_Macro
         {
             ReloadMacro();
             RefreshMacroList();
-            UpdateTitleMetrics();
+            ShowBindings();
         }
 
         // ==================== Macros page ====================
@@ -295,7 +295,7 @@ namespace G_Mouse_Macro
 
         private void RefreshMacroList()
         {
-            RefreshProfileList();
+            RefreshCreateCategories();
             ApplyFilter();
         }
 
@@ -303,45 +303,45 @@ namespace G_Mouse_Macro
         /// Lists the categories in the create card, keeping the choice (the Editor's category at
         /// first).
         /// </summary>
-        private void RefreshProfileList()
+        private void RefreshCreateCategories()
         {
-            int selected = intervalDropdown.SelectedIndex;
+            int selected = createCategoryDropdown.SelectedIndex;
             suppressListEvents = true;
             try
             {
-                intervalDropdown.Items.Clear();
+                createCategoryDropdown.Items.Clear();
                 foreach (MacroCategory category in allCategories)
-                    intervalDropdown.Items.Add(GetCategoryLabel(category));
-                intervalDropdown.SelectedIndex = selected >= 0 ? selected : (int)currentCategory;
+                    createCategoryDropdown.Items.Add(GetCategoryLabel(category));
+                createCategoryDropdown.SelectedIndex = selected >= 0 ? selected : (int)currentCategory;
             }
             finally { suppressListEvents = false; }
-            FillMacroDropdown();
+            ShowCategoryCount();
         }
 
         /// <summary>
         /// Tells in the create card how many macros the chosen category holds.
         /// </summary>
-        private void FillMacroDropdown()
+        private void ShowCategoryCount()
         {
-            int index = intervalDropdown.SelectedIndex;
+            int index = createCategoryDropdown.SelectedIndex;
             if (index >= 0)
-                infoLabel.Text = TranslateFormat("Macros in {1}: {0}", GetWeaponNames(allCategories[index]).Length, GetCategoryLabel(allCategories[index]));
+                infoLabel.Text = TranslateFormat("Macros in {1}: {0}", GetEntryNames(allCategories[index]).Length, GetCategoryLabel(allCategories[index]));
         }
 
         private void CreateMacro()
         {
-            string name = hotkeyBox.Text.Trim();
+            string name = nameBox.Text.Trim();
             if (name.Length == 0)
             {
                 ToastError("Enter a name for the macro.", "Create Macro");
                 return;
             }
-            if (!AddMacroEntry(allCategories[intervalDropdown.SelectedIndex], name))
+            if (!AddMacroEntry(allCategories[createCategoryDropdown.SelectedIndex], name))
             {
                 ToastError("This category already has a macro with that name.", "Create Macro");
                 return;
             }
-            hotkeyBox.Clear();
+            nameBox.Clear();
             SaveState();
         }
 
@@ -360,19 +360,19 @@ namespace G_Mouse_Macro
             ToggleMacroEntry(entry);
             if (!activeKeys.Contains(entry.Command))
                 return;
-            SelectWeapon(entry.Category, entry.Id);
+            SelectEntry(entry.Category, entry.Id);
             osdOverlay.ShowMessage(TranslateFormat(StringDecryptor.Get(458), entry.DisplayText), Color.White);
         }
 
         /// <summary>
         /// The entry's menu at the point: switch it on or off, or open it in the Editor.
         /// </summary>
-        private void ShowCtxMenu(int x, int y, MacroEntry entry)
+        private void ShowEntryMenu(int x, int y, MacroEntry entry)
         {
             entryMenu ??= new ContextMenuStrip();
             entryMenu.Items.Clear();
             entryMenu.Items.Add(Translate(activeKeys.Contains(entry.Command) ? "Remove" : "Add"), null, (_, _) => ToggleMacroEntry(entry));
-            entryMenu.Items.Add(Translate("Editor"), null, (_, _) => { SelectWeapon(entry.Category, entry.Id); SelectPage(2); });
+            entryMenu.Items.Add(Translate("Editor"), null, (_, _) => { SelectEntry(entry.Category, entry.Id); SelectPage(2); });
             entryMenu.Show(macroList, new Point(x, y));
         }
 
@@ -387,7 +387,7 @@ namespace G_Mouse_Macro
             SaveState();
         }
 
-        private void SaveByFilter()
+        private void SaveMacros()
         {
             try
             {
@@ -430,7 +430,7 @@ namespace G_Mouse_Macro
         /// <summary>
         /// Lights the slot's zone in the diagram and marks its row.
         /// </summary>
-        private void HighlightTab(int slot)
+        private void HighlightSlot(int slot)
         {
             mouseDiagram.selectedIndex = slot;
             mouseDiagram.Invalidate();
@@ -456,13 +456,13 @@ namespace G_Mouse_Macro
         {
             settings.Bindings[slot] = name;
             SaveProfile();
-            UpdateTitleMetrics();
+            ShowBindings();
         }
 
         /// <summary>
         /// Shows each slot's stored binding in its picker and how many buttons are bound.
         /// </summary>
-        private void UpdateTitleMetrics()
+        private void ShowBindings()
         {
             string[] names = BuildCategoryNames();
             suppressBindingEvents = true;
@@ -487,7 +487,7 @@ namespace G_Mouse_Macro
         /// <summary>
         /// Takes the mouse-button bindings shown in the pickers into the settings.
         /// </summary>
-        private bool PersistPaddles()
+        private bool PersistBindings()
         {
             try
             {

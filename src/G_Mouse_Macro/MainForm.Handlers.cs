@@ -166,7 +166,7 @@ entryIndex =
 0
 ;
 
-      this.Main.SelectWeapon(
+      this.Main.SelectEntry(
 category
 , 
 entryIndex
@@ -206,7 +206,7 @@ this.Main.currentCategory
 return
 ;
 
-      this.Main.SelectWeapon(
+      this.Main.SelectEntry(
 this.Main.currentCategory, this.Main.macroIndexes[
 index
 ]);
@@ -1462,12 +1462,12 @@ FillContainer
     }
 
     internal void 
-ChangePage
+OnZoneClicked
 (
 int
  i)
     {
-      this.Main.HighlightTab(i);
+      this.Main.HighlightSlot(i);
     }
   }
 
@@ -1509,18 +1509,18 @@ return
 name
 );
 
-      this.Pages.Main.HighlightTab(this.Slot);
+      this.Pages.Main.HighlightSlot(this.Slot);
     }
 
     internal void 
-OnRefresh
+OnPickerOpening
 (
 object
  s, 
 EventArgs
  e)
     {
-      this.Pages.Main.HighlightTab(this.Slot);
+      this.Pages.Main.HighlightSlot(this.Slot);
     }
 
     internal void 
@@ -1535,36 +1535,36 @@ Math
     }
 
     internal void 
-OnPickerFocused
+OnRowClicked
 (
 object
  s, 
 EventArgs
  e)
     {
-      this.Pages.Main.HighlightTab(this.Slot);
+      this.Pages.Main.HighlightSlot(this.Slot);
     }
 
     internal void 
-OnPickerDropped
+OnHintClicked
 (
 object
  s, 
 EventArgs
  e)
     {
-      this.Pages.Main.HighlightTab(this.Slot);
+      this.Pages.Main.HighlightSlot(this.Slot);
     }
 
     internal void 
-OnPickerTextChanged
+OnSlotLabelClicked
 (
 object
  s, 
 EventArgs
  e)
     {
-      this.Pages.Main.HighlightTab(this.Slot);
+      this.Pages.Main.HighlightSlot(this.Slot);
     }
   }
 
@@ -1844,13 +1844,13 @@ Command
         this.Main.SaveState();
       }
 
-      this.Main.SelectWeapon(
+      this.Main.SelectEntry(
 m
 .
 Category
 , m.Id);
 
-      this.Main.RefreshProfileList();
+      this.Main.RefreshCreateCategories();
 
       this.Main.osdOverlay?
 .ShowMessage(this.Main
@@ -1911,14 +1911,14 @@ return
       string
  
 profile = 
-this.Main.intervalDropdown.SelectedItem
+this.Main.createCategoryDropdown.SelectedItem
  as string;
 
       if (
 profile != null
 )
       
-this.Main.FillMacroDropdown();
+this.Main.ShowCategoryCount();
     }
 
     internal void 
@@ -1929,7 +1929,7 @@ object
 EventArgs
  e)
     {
-      this.Main.SaveByFilter();
+      this.Main.SaveMacros();
     }
 
     internal void 

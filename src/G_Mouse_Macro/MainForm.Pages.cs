@@ -32,16 +32,16 @@ namespace G_Mouse_Macro
             CreateHeaderLabel(footCard, "Quick actions");
 
             var btnSave = CreateFlatButton(footCard, "Save Settings", 0, 12, 160, 34, Theme.Primary, null);
-            AlignLeftWithMargin(btnSave, Margin);
+            AnchorRight(btnSave, Margin);
             btnSave.Click += (_, _) => {
-                // If PersistPaddles fails, the settings file is not written at all.
-                if (!PersistPaddles()) return;
+                // If PersistBindings fails, the settings file is not written at all.
+                if (!PersistBindings()) return;
                 try { settings.Save(); ToastInfo("Settings saved.", "Save Settings", sender: btnSave); }
                 catch (Exception ex) { ToastError(ex.Message, "Save Settings"); }
             };
 
             var btnReset = CreateAccentButton(footCard, "Reset", 0, 12, 110, 34);
-            AlignLeftWithMargin(btnReset, 194);
+            AnchorRight(btnReset, 194);
             btnReset.Click += (_, _) => ResetPrompt();
 
             var rows = new[] { "Privileges", "Process", "Access", "Memory", "Sound", "Always on Top" };
@@ -53,7 +53,7 @@ namespace G_Mouse_Macro
                 if (i > 0)
                 {
                     var div = new Panel { Bounds = new Rectangle(Margin, y - 5, 400, 1), BackColor = Theme.Border, Parent = footCard };
-                    AlignRightWithMargin(div, Margin);
+                    StretchToRight(div, Margin);
                 }
                 CreateLabel(footCard, "• " + rows[i], Margin, y + 4, Theme.BodyFont, Theme.TextTertiary);
                 var val = CreateLabel(footCard, "...", 270, y + 3, Theme.LabelFont, Theme.TextSecondary);
@@ -61,10 +61,10 @@ namespace G_Mouse_Macro
             }
 
             var btnRefresh = CreateAccentButton(footCard, "Refresh", 0, 63, 150, 30);
-            AlignLeftWithMargin(btnRefresh, Margin);
+            AnchorRight(btnRefresh, Margin);
             btnRefresh.Click += handlers.OnRefreshClick;
             var btnTrim = CreateAccentButton(footCard, "Trim Memory", 0, 63 + 3 * 38, 150, 30);
-            AlignLeftWithMargin(btnTrim, Margin);
+            AnchorRight(btnTrim, Margin);
             btnTrim.Click += handlers.TrimMemory;
         }
 
@@ -137,7 +137,7 @@ namespace G_Mouse_Macro
             // Item 0 is "All", and the categories follow in allCategories order.
             filterDropdown.SelectedIndex = 0;
             filterDropdown.SelectionChanged += (_, _) => ApplyFilter();
-            AlignLeftWithMargin(filterDropdown, Margin);
+            AnchorRight(filterDropdown, Margin);
 
             macroList = new MacroListBox { Bounds = new Rectangle(16, 64, 400, 300), Parent = listCard };
             macroList.IsOn = entry => activeKeys.Contains(entry.Command);
@@ -145,54 +145,54 @@ namespace G_Mouse_Macro
             macroList.IsHighlighted = entry => settings.IsRunning && activeKeys.Contains(entry.Command);
             macroList.SuffixProvider = () => Translate("Remove");
             macroList.LabelProvider = entry => entry.DisplayText;
-            macroList.EntryClicked += entry => ShowCtxMenu(
+            macroList.EntryClicked += entry => ShowEntryMenu(
                 macroList.LastContextPoint.X, macroList.LastContextPoint.Y, entry);
             macroList.EntryDoubleClicked += ToggleMacroRunning;
-            AlignRightWithMargin(macroList, 16);
-            AlignBottomWithMargin(macroList, 116);
+            StretchToRight(macroList, 16);
+            StretchToBottom(macroList, 116);
 
             var listHint = CreateWrappedLabel(listCard, "Click a macro to toggle it, double-click to run it.", Margin, 0, 500, DefaultSlotValue, null, null);
-            AlignRightWithMargin(listHint, Margin);
-            AlignTopWithMargin(listHint, 90);
+            StretchToRight(listHint, Margin);
+            AnchorBottom(listHint, 90);
 
             var btnEnable = CreateFlatButton(listCard, "Enable Selected", Margin, 0, 190, 40, Theme.Primary, null);
-            AlignTopWithMargin(btnEnable, 28);
+            AnchorBottom(btnEnable, 28);
             btnEnable.Click += (_, _) => SetAllMacrosEnabled(true);
 
             var btnDisable = CreateAccentButton(listCard, "Disable Selected", 226, 0, 200, 40);
-            AlignTopWithMargin(btnDisable, 28);
+            AnchorBottom(btnDisable, 28);
             btnDisable.Click += (_, _) => SetAllMacrosEnabled(false);
 
             CreateHeaderLabel(createCard, "Create new");
 
-            intervalDropdown = CreateDropdown(createCard, Margin, 64, 270);
-            intervalDropdown.ForeColor = Theme.TextSecondary;
-            AlignRightWithMargin(intervalDropdown, Margin);
-            intervalDropdown.SelectionChanged += (_, _) => FillMacroDropdown();
+            createCategoryDropdown = CreateDropdown(createCard, Margin, 64, 270);
+            createCategoryDropdown.ForeColor = Theme.TextSecondary;
+            StretchToRight(createCategoryDropdown, Margin);
+            createCategoryDropdown.SelectionChanged += (_, _) => ShowCategoryCount();
 
             infoLabel = CreateLabel(createCard, "...", Margin, 104, Theme.SmallFont, Theme.TextTertiary);
 
             var btnCreate = CreateFlatButton(createCard, "Create Macro", Margin, 134, 270, 40, Theme.Warning, null);
-            AlignRightWithMargin(btnCreate, Margin);
+            StretchToRight(btnCreate, Margin);
             btnCreate.Click += (_, _) => CreateMacro();
 
             var nameDiv = new Panel { Bounds = new Rectangle(Margin, 196, 270, 1), BackColor = Theme.Border, Parent = createCard };
-            AlignRightWithMargin(nameDiv, Margin);
+            StretchToRight(nameDiv, Margin);
 
             CreateLabel(createCard, "Name", Margin, 214, Theme.LabelFont, Theme.TextSecondary);
 
-            hotkeyBox = CreateTextBox(createCard, Margin, 242, 270, null);
-            hotkeyBox.MaxLength = 40;
-            AlignRightWithMargin(hotkeyBox, Margin);
+            nameBox = CreateTextBox(createCard, Margin, 242, 270, null);
+            nameBox.MaxLength = 40;
+            StretchToRight(nameBox, Margin);
             // Enter creates a macro only when an interval is selected.
-            hotkeyBox.KeyDown += (_, e) => { if (e.KeyData == Keys.Enter && intervalDropdown.SelectedIndex >= 0) CreateMacro(); };
+            nameBox.KeyDown += (_, e) => { if (e.KeyData == Keys.Enter && createCategoryDropdown.SelectedIndex >= 0) CreateMacro(); };
 
             var btnSave = CreateFlatButton(createCard, "Save Macro", Margin, 282, 270, 40, Theme.Primary, null);
-            AlignRightWithMargin(btnSave, Margin);
-            btnSave.Click += (_, _) => SaveByFilter();
+            StretchToRight(btnSave, Margin);
+            btnSave.Click += (_, _) => SaveMacros();
 
             var div = new Panel { Bounds = new Rectangle(Margin, 344, 270, 1), BackColor = Theme.Border, Parent = createCard };
-            AlignRightWithMargin(div, Margin);
+            StretchToRight(div, Margin);
 
             CreateLabel(createCard, "Clipboard", Margin, 362, Theme.LabelFont, Theme.TextSecondary);
 
@@ -210,7 +210,7 @@ namespace G_Mouse_Macro
 
             var hint = CreateWrappedLabel(createCard,
                 "Double-click a macro or right-click\nit for options like selecting another.", Margin, 452, 270, 80, null, null);
-            AlignRightWithMargin(hint, Margin);
+            StretchToRight(hint, Margin);
         }
 
         private void BuildOptionsPage(Control page)
@@ -236,7 +236,7 @@ namespace G_Mouse_Macro
                 var idx = ddLanguage.SelectedIndex;
                 if (idx >= 0 && idx != activeLanguageIndex) ApplyLanguage(languageNames[idx]);
             };
-            AlignLeftWithMargin(ddLanguage, Margin);
+            AnchorRight(ddLanguage, Margin);
             minimizeToggle = CreateToggleRow(appCard, 134, "Minimize to Tray",
                 "Keep this app running in the notification area",
                 settings.ShowOverlay, on => settings.ShowOverlay = on);
@@ -246,7 +246,7 @@ namespace G_Mouse_Macro
 
             CreateHeaderLabel(dataCard, "Data");
             CreateAccentButton(dataCard, "Open Folder", Margin, 62, 220, 40).Click += (_, _) => OpenConfigFolder();
-            CreateAccentButton(dataCard, "Open Config", 256, 62, 220, 40).Click += (_, _) => OpenConfigInNotepad();
+            CreateAccentButton(dataCard, "Open Config", 256, 62, 220, 40).Click += (_, _) => OpenConfigFile();
         }
 
         private static void OpenPath(string path)
@@ -316,7 +316,7 @@ namespace G_Mouse_Macro
 
             var exitLbl = CreateLabel(sidebar, "Exit  " + hotkeyText,
                 26, 0, Theme.SmallFont, Theme.TextMuted);
-            AlignTopWithMargin(exitLbl, 22);
+            AnchorBottom(exitLbl, 22);
 
             // There is one hidden page per nav entry, so SelectPage's index refers to the same
             // slot in both arrays.

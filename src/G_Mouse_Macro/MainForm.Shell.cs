@@ -305,22 +305,22 @@ namespace G_Mouse_Macro
             action();
         }
 
-        private static void AlignRightWithMargin(Control item, int margin)
+        private static void StretchToRight(Control item, int margin)
         {
             RegisterLayoutAction(item.Parent, new RightMarginLayout { Item = item, Reference = item.Parent, RightGap = margin }.FitWidth);
         }
 
-        private static void AlignLeftWithMargin(Control item, int margin)
+        private static void AnchorRight(Control item, int margin)
         {
             RegisterLayoutAction(item.Parent, new LeftMarginLayout { Item = item, Reference = item.Parent, RightMargin = margin }.AlignToRight);
         }
 
-        private static void AlignTopWithMargin(Control item, int margin)
+        private static void AnchorBottom(Control item, int margin)
         {
             RegisterLayoutAction(item.Parent, new BottomAnchorLayout { Item = item, Reference = item.Parent, BottomMargin = margin }.AlignToBottom);
         }
 
-        private static void AlignBottomWithMargin(Control item, int margin)
+        private static void StretchToBottom(Control item, int margin)
         {
             RegisterLayoutAction(item.Parent, new BottomMarginLayout { Item = item, Reference = item.Parent, BottomGap = margin }.FitHeight);
         }
@@ -358,7 +358,7 @@ namespace G_Mouse_Macro
             OpenPath(Path.GetDirectoryName(MacroProfile.FilePath));
         }
 
-        private void OpenConfigInNotepad()
+        private void OpenConfigFile()
         {
             OpenPath(MacroProfile.FilePath);
         }

@@ -300,7 +300,7 @@ public partial class MainForm
         // limit falls back to settings.Step.
         if (currentCategory == MacroCategory.Variant1 || currentCategory == MacroCategory.Variant2)
         {
-            settings.Counters?.Remove(awpNames[awpChoice]);
+            settings.Counters?.Remove(currentEntryNames[currentEntryIndex]);
             RepeatLimit = settings.Step;
         }
         ScrollAmount = 9;
@@ -332,7 +332,7 @@ public partial class MainForm
             BackColor = Color.Transparent,
             Parent = cardHandlers.Card
         };
-        AlignRightWithMargin(statusLabel, Margin);
+        StretchToRight(statusLabel, Margin);
         mouseDiagram = new()
         {
             Bounds = new(Margin, 88, 280, 340),
@@ -346,7 +346,7 @@ public partial class MainForm
             BackColor = Theme.Border,
             Parent = cardHandlers.Card
         };
-        AlignRightWithMargin(line, Margin);
+        StretchToRight(line, Margin);
         // slotNames, hints and dropdowns must each hold at least five entries, one per slot.
         string[] slotNames =
         [
@@ -373,7 +373,7 @@ public partial class MainForm
                 BackColor = Theme.CardAlt,
                 Parent = block.Pages.Card
             };
-            AlignRightWithMargin(block.Host, Margin);
+            StretchToRight(block.Host, Margin);
             panels.Add(block.Host);
             Label slotLabel = new()
             {
@@ -409,19 +409,19 @@ public partial class MainForm
             // throws.
             block.Picker.SelectedIndex = 0;
             block.Picker.SelectionChanged += block.OnPickerChanged;
-            block.Picker.DropDownOpening += block.OnRefresh;
+            block.Picker.DropDownOpening += block.OnPickerOpening;
             RegisterLayoutAction(block.Host, block.ResizePicker);
             dropdowns[slot] = block.Picker;
-            block.Host.Click += block.OnPickerFocused;
-            hintLabel.Click += block.OnPickerDropped;
-            slotLabel.Click += block.OnPickerTextChanged;
+            block.Host.Click += block.OnRowClicked;
+            hintLabel.Click += block.OnHintClicked;
+            slotLabel.Click += block.OnSlotLabelClicked;
         }
-        mouseDiagram.ZoneClicked += cardHandlers.ChangePage;
+        mouseDiagram.ZoneClicked += cardHandlers.OnZoneClicked;
         Label note = CreateWrappedLabel(cardHandlers.Card, StringDecryptor.Get(298),
             332, 392, 500, 56, null, null);
-        AlignRightWithMargin(note, Margin);
+        StretchToRight(note, Margin);
 
-        HighlightTab(3);
-        UpdateTitleMetrics();
+        HighlightSlot(3);
+        ShowBindings();
     }
 }

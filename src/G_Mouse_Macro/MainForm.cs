@@ -229,7 +229,7 @@ namespace G_Mouse_Macro
             enableToggle.CheckedChanged += handlers.OnFilterRefresh;
 
             System.Windows.Forms.Label extraLabel = CreateWrappedLabel(bodyPanel, LBL_EXTRA, Margin, 46, 600, DefaultSlotValue, Theme.SubFont, Theme.SubSoft);
-            AlignRightWithMargin(extraLabel, Margin);
+            StretchToRight(extraLabel, Margin);
             blockPanel = new Panel { Location = new Point(Margin, 74), BackColor = Theme.CardAlt, AutoScroll = true, Parent = bodyPanel };
             blockPanel.HandleCreated += handlers.ApplyExplorerTheme;
 

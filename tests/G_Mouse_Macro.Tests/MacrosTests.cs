@@ -20,8 +20,8 @@ namespace G_Mouse_Macro.Tests
 
         private static void Create(MainForm f, int category, string name)
         {
-            Ui.Get<Dropdown>(f, "intervalDropdown").SelectedIndex = category;
-            Ui.Get<TextBox>(f, "hotkeyBox").Text = name;
+            Ui.Get<Dropdown>(f, "createCategoryDropdown").SelectedIndex = category;
+            Ui.Get<TextBox>(f, "nameBox").Text = name;
             Ui.Click(Ui.Find<FlatButton>(f, "Create Macro"));
         }
 
@@ -50,12 +50,12 @@ namespace G_Mouse_Macro.Tests
             Create(f, 1, "Rapid");
             Assert.Equal(new[] { "Rapid" }, Names(f));
             Assert.Equal("Rapid", Saved().Labels["Variant1:0"]);
-            Assert.Equal("", Ui.Get<TextBox>(f, "hotkeyBox").Text);
+            Assert.Equal("", Ui.Get<TextBox>(f, "nameBox").Text);
             Dropdown editorCategory = Ui.Get<Dropdown>(f, "categoryDropdown");
             editorCategory.SelectedIndex = editorCategory.Items.IndexOf("Keyboard Trigger");
             Assert.Contains("Rapid", Ui.Get<Dropdown>(f, "actionDropdown").Items.Cast<string>());
 
-            TextBox box = Ui.Get<TextBox>(f, "hotkeyBox");
+            TextBox box = Ui.Get<TextBox>(f, "nameBox");
             box.Text = "Burst";
             Ui.Call(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
             Assert.Equal("Burst", Saved().Labels["Variant1:1"]);
