@@ -32,13 +32,13 @@ namespace G_Mouse_Macro
                         builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
                         builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
                         builder.AddDelayRow(0);
-                        builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, new System.Action<int>(builder.SetHoldTime), 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
+                        builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, builder.SetHoldTime, 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
                         builder.AddSettingSlider("arrowUp", this.Translate("Simple_Type_2_Tile_Skip_Title"), 9, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
                     }
                     else if (this.HasNoSteps())
                     {
                         builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Position"), 0, 0, "");
-                        builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, new System.Action<int>(builder.SetReleaseTime), 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
+                        builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, builder.SetReleaseTime, 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
                         builder.AddSettingSlider("arrowUp", this.Translate("Simple_Type_2_Tile_Timer_Title"), 2, 0, 200, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
                         builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
                         builder.AddDelayRow(0);
@@ -49,7 +49,7 @@ namespace G_Mouse_Macro
                         builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
                         builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Loop"), 0, 1, "");
                         builder.AddDelayRow(0);
-                        builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, new System.Action<int>(builder.SetIntervalTime), 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
+                        builder.AddCallbackSlider("pause", this.Translate("Simple_Type_2_Header_Prank"), this.StepCount, builder.SetIntervalTime, 0, 100, 0, 0, "", "Simple_Type_2_Tile_Prank_1_Tooltip");
                         builder.AddSettingSlider("arrowUp", this.Translate("Simple_Type_2_Tile_Skip_Title"), 9, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
                     }
                     break;
@@ -67,7 +67,7 @@ namespace G_Mouse_Macro
                     if (this.currentCategory == MacroCategory.Variant1)
                     {
                         builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Position"), 1, 0, "");
-                        builder.AddCallbackSlider("circle", this.Translate("Simple_Type_2_Tile_Position_Title"), this.RepeatLimit, new System.Action<int>(builder.SetJitter), 0, 500, 1, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
+                        builder.AddCallbackSlider("circle", this.Translate("Simple_Type_2_Tile_Position_Title"), this.RepeatLimit, builder.SetJitter, 0, 500, 1, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");
                     }
                     builder.AddTextBlock("circle", this.Translate("Simple_Type_2_Header_Click"), 0, 0, "");
                     builder.AddSettingSlider("circle", this.Translate("Simple_Type_2_Tile_Click_Title"), 0, 0, 500, 0, 0, "", "Simple_Type_2_Tile_Click_2_Tooltip");

@@ -1,17 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.IO.Compression;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Runtime;
-using System.Security.Cryptography;
-using System.Text.Json;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using GSafeObfuscate.Runtime;
 
 namespace G_Mouse_Macro;
@@ -275,9 +266,9 @@ button = this.Main.CreateFlatButton(this.BodyPanel, key,
 120
 , 34, col, null);
 
-      button.Click += new EventHandler(
+      button.Click += 
 invoker.OnButtonClick
-);
+;
 
       this.FooterButtons.Add(
 button
@@ -782,9 +773,9 @@ int
 GSafeObfuscate.Runtime.StringDecryptor.Get
 (210), this.Main.Translate(
 GSafeObfuscate.Runtime.StringDecryptor.Get
-(872)), this.Main.Sensitivity, new Action<int>(
+(872)), this.Main.Sensitivity, 
 this.SetDelay
-), 
+, 
 min
 , 
 100
@@ -816,9 +807,9 @@ AddCountRow
 GSafeObfuscate.Runtime.StringDecryptor.Get
 (210), this.Main.Translate(
 GSafeObfuscate.Runtime.StringDecryptor.Get
-(245)), this.Main.DelayMs, new Action<int>(
+(245)), this.Main.DelayMs, 
 this.SetCount
-), 
+, 
 1
 , 
 5000
@@ -930,9 +921,9 @@ GSafeObfuscate.Runtime.StringDecryptor.Get
 GSafeObfuscate.Runtime.StringDecryptor.Get
 (210), this.Main.Translate(
 GSafeObfuscate.Runtime.StringDecryptor.Get
-(892)), this.Main.ScrollAmount, new Action<int>(
+(892)), this.Main.ScrollAmount, 
 this.SetMoveSpeed
-), 
+, 
 0
 , 
 100

@@ -290,7 +290,7 @@ namespace G_Mouse_Macro
 
             var logo = new BrandLogo { Location = new Point(22, DefaultSlotValue), Parent = sidebar };
             CreateLabel(sidebar, "G-Mouse",
-                74, 26, Theme.BrandFont, Theme.TextSecondary);
+                LogoTextLeft, 26, Theme.BrandFont, Theme.TextSecondary);
             CreateLabel(sidebar, "Macro Recorder",
                 LogoTextLeft, 49, Theme.SmallFont, Theme.TextTertiary);
             CreateLabel(sidebar, "MAIN", 26, 90, Theme.SmallFont, Theme.TextMuted);

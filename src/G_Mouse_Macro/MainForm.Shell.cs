@@ -17,7 +17,7 @@ namespace G_Mouse_Macro
         private new const int Margin = 20;
         private const int DefaultSlotValue = 20;
         private const int RowHeight = 40;
-        private const int HighPriority = 100;
+        private const int ButtonDropdownWidth = 100;
         private const int LogoTextLeft = 74;
 
         private const string IDS_LIST_TITLE = "Macro";

@@ -69,7 +69,7 @@ public partial class MainForm
                 Translate(StringDecryptor.Get(260)), Translate(StringDecryptor.Get(261)),
                 Translate(StringDecryptor.Get(262)), Translate(StringDecryptor.Get(263)),
                 Translate(StringDecryptor.Get(264))
-            ], handlers.Step.Duration, HighPriority, handlers.SetClickButton);
+            ], handlers.Step.Duration, ButtonDropdownWidth, handlers.SetClickButton);
             CreateDropdown(handlers.Row, StringDecryptor.Get(265), holdModes,
                 handlers.Step.Repeats, 92, handlers.SetClickAction);
             _ = new ClockIcon { Name = StringDecryptor.Get(266), Parent = handlers.Row };

@@ -1,10 +1,4 @@
 using System.Drawing.Drawing2D;
-using System.Reflection.Emit;
-using System.Runtime.InteropServices;
-using System.Runtime.Versioning;
-using System.Security.Principal;
-using System.Text.Json;
-using Microsoft.Win32;
 
 #pragma warning disable CA1416
 #pragma warning disable CS8618
