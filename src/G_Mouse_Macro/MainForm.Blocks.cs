@@ -146,18 +146,18 @@ namespace G_Mouse_Macro
                 // A category is listed only if it has an enabled entry, but the current category
                 // is always appended so it keeps an index. The dropdown items are rebuilt only
                 // when that list changes, which leaves an unchanged dropdown untouched.
-                var visible = new System.Collections.Generic.List<MacroCategory>(); foreach (var category in MainForm.allCategories) if (this.FindEnabledIndex(category) >= 0) visible.Add(category); if (!visible.Contains(this.currentCategory)) visible.Add(this.currentCategory); if (!this.categoryHistory.SequenceEqual(visible)) { this.categoryHistory.Clear(); this.categoryHistory.AddRange(visible); this.categoryDropdown.Items.Clear(); foreach (var category in visible) this.categoryDropdown.Items.Add(this.GetCategoryLabel(category)); }
+                var visible = new System.Collections.Generic.List<MacroCategory>(); foreach (var category in MainForm.allCategories) if (this.FindEnabledIndex(category) >= 0) visible.Add(category); if (!visible.Contains(this.currentCategory)) visible.Add(this.currentCategory); if (!this.listedCategories.SequenceEqual(visible)) { this.listedCategories.Clear(); this.listedCategories.AddRange(visible); this.categoryDropdown.Items.Clear(); foreach (var category in visible) this.categoryDropdown.Items.Add(this.GetCategoryLabel(category)); }
                 // categoryIndex is never -1 here, because the current category was guaranteed a
-                // place in categoryHistory above. SelectedIndex is assigned only when it differs.
-                var categoryIndex = this.categoryHistory.IndexOf(this.currentCategory); if (this.categoryDropdown.SelectedIndex != categoryIndex) this.categoryDropdown.SelectedIndex = categoryIndex;
-                // Action entries are the enabled ones plus the selected one, even if disabled.
+                // place in listedCategories above. SelectedIndex is assigned only when it differs.
+                var categoryIndex = this.listedCategories.IndexOf(this.currentCategory); if (this.categoryDropdown.SelectedIndex != categoryIndex) this.categoryDropdown.SelectedIndex = categoryIndex;
+                // Entry items are the enabled ones plus the selected one, even if disabled.
                 // Items are rebuilt when the category switches or that set changes. Newlines are
                 // flattened so each name fits on one dropdown line.
-                var names = this.GetEntryNames(this.currentCategory); var selected = this.GetCategoryIndex(this.currentCategory); var indexes = new System.Collections.Generic.List<int>(); for (int index = 0; index < names.Length; index++) if (this.IsEntryEnabled(this.currentCategory, index) || index == selected) indexes.Add(index); if (this.lastCategory != this.currentCategory || !this.macroIndexes.SequenceEqual(indexes)) { this.lastCategory = this.currentCategory; this.macroIndexes.Clear(); this.macroIndexes.AddRange(indexes); this.actionDropdown.Items.Clear(); foreach (var index in indexes) this.actionDropdown.Items.Add(names[index].Replace("\n", " "));
+                var names = this.GetEntryNames(this.currentCategory); var selected = this.GetCategoryIndex(this.currentCategory); var indexes = new System.Collections.Generic.List<int>(); for (int index = 0; index < names.Length; index++) if (this.IsEntryEnabled(this.currentCategory, index) || index == selected) indexes.Add(index); if (this.lastCategory != this.currentCategory || !this.macroIndexes.SequenceEqual(indexes)) { this.lastCategory = this.currentCategory; this.macroIndexes.Clear(); this.macroIndexes.AddRange(indexes); this.entryDropdown.Items.Clear(); foreach (var index in indexes) this.entryDropdown.Items.Add(names[index].Replace("\n", " "));
                 }
-                // If selected is not among the listed indexes, IndexOf gives -1 and the action
+                // If selected is not among the listed indexes, IndexOf gives -1 and the entry
                 // dropdown ends up with no selection.
-                var actionIndex = this.macroIndexes.IndexOf(selected); if (this.actionDropdown.SelectedIndex != actionIndex) this.actionDropdown.SelectedIndex = actionIndex;
+                var entryIndex = this.macroIndexes.IndexOf(selected); if (this.entryDropdown.SelectedIndex != entryIndex) this.entryDropdown.SelectedIndex = entryIndex;
             }
             finally { this.suppressChange = false; }
         }

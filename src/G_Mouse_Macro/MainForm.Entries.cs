@@ -20,7 +20,7 @@ namespace G_Mouse_Macro
         // Editor state: the chosen entry, its setting blocks, its steps and its saved values.
         private readonly int[] categoryIndexes = new int[allCategories.Length];
         private MacroCategory lastCategory;
-        private readonly List<MacroCategory> categoryHistory = new List<MacroCategory>();
+        private readonly List<MacroCategory> listedCategories = new List<MacroCategory>();
         private readonly List<int> macroIndexes = new List<int>();
         private List<MgrBlock> managerBlocks = new List<MgrBlock>();
         private List<MacroStep> macroSteps = new List<MacroStep>();
@@ -33,7 +33,7 @@ namespace G_Mouse_Macro
         private int burstMode, RepeatLimit, StepCount, Sensitivity, DelayMs, ScrollAmount;
 
         private Panel blockPanel;
-        private Dropdown categoryDropdown, actionDropdown;
+        private Dropdown categoryDropdown, entryDropdown;
         private ToggleSwitch enableToggle;
 
         // Macros page

@@ -113,7 +113,7 @@ return
 index = this.Main.categoryDropdown.SelectedIndex;
 
       if (
-index < 0 || index >= this.Main.categoryHistory.Count
+index < 0 || index >= this.Main.listedCategories.Count
 )
        
 return
@@ -121,7 +121,7 @@ return
 
       MacroCategory
  
-category = this.Main.categoryHistory[index];
+category = this.Main.listedCategories[index];
 
       if (
 category == this.Main.currentCategory
@@ -165,7 +165,7 @@ entryIndex
     }
 
     internal void 
-OnCategoryIndexChanged
+OnEntryChanged
 (
 object
  s, 
@@ -179,7 +179,7 @@ return
 
       int
  
-index = this.Main.actionDropdown.SelectedIndex;
+index = this.Main.entryDropdown.SelectedIndex;
 
       if (
 index < 0 || index >= this.Main.macroIndexes.Count
@@ -204,7 +204,7 @@ index
     }
 
     internal void 
-OnFilterRefresh
+OnEnableToggled
 (
 object
  s, 

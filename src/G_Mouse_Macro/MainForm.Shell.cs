@@ -22,9 +22,9 @@ namespace G_Mouse_Macro
 
         private const string IDS_LIST_TITLE = "Macro";
         private const string LBL_CATEGORY = "Category";
-        private const string LBL_ON = "Entry";
+        private const string LBL_ENTRY = "Entry";
         private const string IDS_CONFIG_TITLE = "Configuration";
-        private const string LBL_REPEAT = "Sequence";
+        private const string LBL_SEQUENCE = "Sequence";
         private const string LBL_EXTRA = "Set the values and steps of the chosen macro, then save.";
         private const string IDS_TYPE_KEY = "+ Keys";
         private const string IDS_TYPE_CLICK = "+ Click";

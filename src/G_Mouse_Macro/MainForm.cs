@@ -212,15 +212,15 @@ namespace G_Mouse_Macro
             CreateLabel(topPanel, LBL_CATEGORY, Margin, 58, null, null);
             categoryDropdown = CreateDropdown(topPanel, 110, 53, 210); categoryDropdown.ForeColor = Theme.Bright;
             categoryDropdown.SelectionChanged += handlers.OnCategoryChanged;
-            CreateLabel(topPanel, LBL_ON, 354, 58, null, null);
-            actionDropdown = CreateDropdown(topPanel, 434, 53, 230); actionDropdown.ForeColor = Theme.Bright;
-            actionDropdown.SelectionChanged += handlers.OnCategoryIndexChanged;
+            CreateLabel(topPanel, LBL_ENTRY, 354, 58, null, null);
+            entryDropdown = CreateDropdown(topPanel, 434, 53, 230); entryDropdown.ForeColor = Theme.Bright;
+            entryDropdown.SelectionChanged += handlers.OnEntryChanged;
 
             CreateHeaderLabel(bodyPanel, IDS_CONFIG_TITLE);
-            handlers.Hint = CreateLabel(bodyPanel, LBL_REPEAT, 0, 21, Theme.SubFont, Theme.Label);
+            handlers.Hint = CreateLabel(bodyPanel, LBL_SEQUENCE, 0, 21, Theme.SubFont, Theme.Label);
 
             enableToggle = new ToggleSwitch { Location = new Point(0, 16), Parent = bodyPanel };
-            enableToggle.CheckedChanged += handlers.OnFilterRefresh;
+            enableToggle.CheckedChanged += handlers.OnEnableToggled;
 
             System.Windows.Forms.Label extraLabel = CreateWrappedLabel(bodyPanel, LBL_EXTRA, Margin, 46, 600, DefaultSlotValue, Theme.SubFont, Theme.SubSoft);
             StretchToRight(extraLabel, Margin);

@@ -61,7 +61,7 @@ namespace G_Mouse_Macro.Tests
         public void DropdownsListEnabledPlusCurrentAndChoosingShowsEntry()
         {
             MainForm f = Ui.Open(Json(5, Seq(210)));
-            Dropdown cat = Ui.Get<Dropdown>(f, "categoryDropdown"), ent = Ui.Get<Dropdown>(f, "actionDropdown");
+            Dropdown cat = Ui.Get<Dropdown>(f, "categoryDropdown"), ent = Ui.Get<Dropdown>(f, "entryDropdown");
             Assert.Equal(new[] { Cat(f, 0), Cat(f, 3), Cat(f, 5) }, cat.Items.Cast<string>());
             Assert.Equal(new[] { "E" }, ent.Items.Cast<string>());
 
@@ -186,7 +186,7 @@ namespace G_Mouse_Macro.Tests
             f.Close();
 
             f = Ui.Open(File.ReadAllText(Ui.SettingsPath));
-            Assert.Equal("D", (string)Ui.Get<Dropdown>(f, "actionDropdown").SelectedItem);
+            Assert.Equal("D", (string)Ui.Get<Dropdown>(f, "entryDropdown").SelectedItem);
             Assert.Equal(("60", "777"), (Box(f, s3).Text, Box(f, count).Text));
             Assert.Equal(S(210), Steps(f).Single().Label);
             Assert.Equal("250", Part<TextBox>(StepRows(f)[0], 255).Text);

@@ -53,7 +53,7 @@ namespace G_Mouse_Macro.Tests
             Assert.Equal("", Ui.Get<TextBox>(f, "nameBox").Text);
             Dropdown editorCategory = Ui.Get<Dropdown>(f, "categoryDropdown");
             editorCategory.SelectedIndex = editorCategory.Items.IndexOf("Keyboard Trigger");
-            Assert.Contains("Rapid", Ui.Get<Dropdown>(f, "actionDropdown").Items.Cast<string>());
+            Assert.Contains("Rapid", Ui.Get<Dropdown>(f, "entryDropdown").Items.Cast<string>());
 
             TextBox box = Ui.Get<TextBox>(f, "nameBox");
             box.Text = "Burst";
@@ -112,7 +112,7 @@ namespace G_Mouse_Macro.Tests
             menu.Items[1].PerformClick();
             menu.Close();
             Assert.True(Ui.Get<Control[]>(f, "pagePanels")[2].Visible);
-            Assert.Equal("Beta", Ui.Get<Dropdown>(f, "actionDropdown").SelectedItem);
+            Assert.Equal("Beta", Ui.Get<Dropdown>(f, "entryDropdown").SelectedItem);
 
             Ui.Get<MacroProfile>(f, "settings").IsRunning = true;
             MacroEntry alpha = (MacroEntry)List(f).Items[0];
@@ -122,7 +122,7 @@ namespace G_Mouse_Macro.Tests
             Ui.Call(List(f), "OnMouseDoubleClick", At(f, 0, MouseButtons.Left, 2));
             Assert.Contains("Variant0:0", Saved().ActiveKeys);
             Assert.True(List(f).IsHighlighted(alpha));
-            Assert.Equal("Alpha", Ui.Get<Dropdown>(f, "actionDropdown").SelectedItem);
+            Assert.Equal("Alpha", Ui.Get<Dropdown>(f, "entryDropdown").SelectedItem);
             Ui.Get<MacroProfile>(f, "settings").IsRunning = false;
             Assert.False(List(f).IsHighlighted(alpha));
             f.Close();
