@@ -184,7 +184,7 @@ namespace G_Mouse_Macro
             nameBox = CreateTextBox(createCard, Margin, 242, 270, null);
             nameBox.MaxLength = 40;
             StretchToRight(nameBox, Margin);
-            // Enter creates a macro only when an interval is selected.
+            // Enter creates a macro only when a category is selected.
             nameBox.KeyDown += (_, e) => { if (e.KeyData == Keys.Enter && createCategoryDropdown.SelectedIndex >= 0) CreateMacro(); };
 
             var btnSave = CreateFlatButton(createCard, "Save Macro", Margin, 282, 270, 40, Theme.Primary, null);

@@ -312,7 +312,7 @@ public partial class MainForm
     }
 
     /// <summary>
-    /// Builds the page with the mouse diagram and five slot rows, each holding a preset picker.
+    /// Builds the page with the mouse diagram and five slot rows, each holding a binding picker.
     /// </summary>
     private void BuildMacroPage(Control page)
     {
