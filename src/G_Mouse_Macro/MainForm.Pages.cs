@@ -305,7 +305,7 @@ namespace G_Mouse_Macro
                 int idx = i;
                 navButtons[i] = new NavButton
                 {
-                    Label = navIcons[i],
+                    IconName = navIcons[i],
                     Bounds = new Rectangle(12, yPositions[i], 199, RowHeight),
                     BackColor = Theme.Crust,
                     Parent = sidebar,

@@ -97,7 +97,7 @@ namespace G_Mouse_Macro
                     // The glow is 3 px larger on each side and drawn under the chip fill.
                     if (active) using (SolidBrush glow = new SolidBrush(Color.FromArgb(60, Theme.Ion))) g.FillRectangle(glow, Rectangle.Inflate(chips[i], 3, 3));
                     using (SolidBrush chipFill = new SolidBrush(active ? Theme.Ion : Theme.BgDeep)) g.FillRectangle(chipFill, chips[i]);
-                    TextRenderer.DrawText(g, Labels[i], Theme.UiFont, chips[i], active ? Color.White : Theme.TextSec,
+                    TextRenderer.DrawText(g, Labels[i], Theme.UiFont, chips[i], active ? Color.White : Theme.TextTertiary,
                         TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding);
                 }
             }
@@ -114,10 +114,10 @@ namespace G_Mouse_Macro
             private float hoverLevel;
             private float activeLevel;
             [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-            public string Label { get => labelText; set => labelText = value; }
+            public string IconName { get => iconName; set => iconName = value; }
             [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
             public bool Selected { get => selected; set { if (selected == value) return; selected = value; if (!animationTimer.Enabled) animationTimer.Start(); } }
-            private string labelText = StringDecryptor.Get(92);
+            private string iconName = StringDecryptor.Get(92);
             public NavButton()
             {
                 SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
@@ -154,10 +154,10 @@ namespace G_Mouse_Macro
                     using (SolidBrush stem = new SolidBrush(Color.FromArgb((int)(50f * activeLevel), Theme.Ion))) g.FillRectangle(stem, 0, 6, 8, Height - 12);
                     using (SolidBrush rail = new SolidBrush(Color.FromArgb((int)(255f * activeLevel), Theme.Ion))) g.FillRectangle(rail, 0, 8, 3, Height - 16);
                 }
-                Color iconColor = Mix(Theme.TextSec, Theme.TextPri, hoverLevel); Color textColor = Mix(iconColor, Theme.IonLight, activeLevel);
-                // Label is passed to DrawIcon, while the drawn caption comes from Text. The 20 px
+                Color iconColor = Mix(Theme.TextTertiary, Theme.TextPri, hoverLevel); Color textColor = Mix(iconColor, Theme.IonLight, activeLevel);
+                // IconName is passed to DrawIcon, while the drawn caption comes from Text. The 20 px
                 // icon is centred vertically, so a 40 px row puts it at y 10.
-                DrawIcon(g, Label, new RectangleF(20, (Height - 20f) / 2, 20, 20), textColor, selected);
+                DrawIcon(g, IconName, new RectangleF(20, (Height - 20f) / 2, 20, 20), textColor, selected);
                 // The text runs from x 54 to 4 px before the right edge and is cut with an
                 // ellipsis if it is too long.
                 TextRenderer.DrawText(g, Theme.Loc(Text), Font, new Rectangle(54, 0, Width - 58, Height), Mix(iconColor, Color.White, activeLevel),

@@ -31,7 +31,6 @@ namespace G_Mouse_Macro
             public static readonly Color TextColor = Color.FromArgb(226, 232, 240);
             public static readonly Color TextPri = Color.FromArgb(226, 232, 240);
             public static readonly Color TextSecondary = Color.FromArgb(203, 213, 225);
-            public static readonly Color TextSec = Color.FromArgb(148, 163, 184);
             public static readonly Color TextTertiary = Color.FromArgb(148, 163, 184);
             public static readonly Color TextMuted = Color.FromArgb(100, 116, 139);
             public static readonly Color MutedText = Color.FromArgb(100, 116, 139);
